@@ -1,0 +1,34 @@
+using System;
+
+namespace WelneLio.Audio
+{
+    public class Track : ITrack
+    {
+        public string Name { get; }
+        public float Volume { get; }
+        public TimeSpan Interval { get; }
+        public LoopCount LoopCount { get; }
+        public StorageType StorageType { get; }
+        public int Priority { get; }
+
+        /// <summary>
+        /// Defaults: volume 1, no wait, one loop, in memory, priority 0.
+        /// </summary>
+        public Track(string name) : this(name, 1f) { }
+        public Track(string name, float volume) : this(name, volume, TimeSpan.Zero) { }
+        public Track(string name, float volume, TimeSpan wait) : this(name, volume, wait, LoopCount.Once) { }
+        public Track(string name, float volume, TimeSpan wait, LoopCount loopCount) : this(name, volume, wait, loopCount, StorageType.InMemory) { }
+        public Track(string name, float volume, TimeSpan wait, LoopCount loopCount, StorageType storageType) : this(name, volume, wait, loopCount, storageType, 0) { }
+        public Track(string name, float volume, TimeSpan wait, LoopCount loopCount, StorageType storageType, int priority)
+        {
+            Name = name;
+            Volume = volume;
+            // The wait is stored as Interval, which AudioSequencer adds after this track's looped
+            // length to space out the next track.
+            Interval = wait;
+            LoopCount = loopCount;
+            StorageType = storageType;
+            Priority = priority;
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using System;
+
+using WelneLio.Inventories;
+
+
+using GeneratedCommon;
+
+using BrateVo.DotRike.Game.Collections;
+
+
+namespace BrateVo.DotRike.Game
+{
+    public static class IInventoryExtensions
+    {
+
+        //GeneratedCommon に 依存してるので場所いる
+        public static TAlias GetItemByAliased<TAlias, TValue>(this IInventory<TAlias> inventory, TValue id)
+            where TAlias : IIdentifiable, ITypeAlias<TValue>
+        {
+            var m = (TAlias)Activator.CreateInstance(typeof(TAlias), id);
+            return inventory.GetItem(m.Id);
+        }
+    }
+}

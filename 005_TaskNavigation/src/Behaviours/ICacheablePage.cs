@@ -1,0 +1,9 @@
+namespace TaskNavigation.Behaviours
+{
+	public interface ICacheablePage
+	{
+		void OnCaching();
+		void OnCached();
+		void OnRecycled();
+	}
+}
