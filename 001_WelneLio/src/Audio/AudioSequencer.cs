@@ -72,8 +72,9 @@ namespace WelneLio.Audio
 
             foreach (var data in dataList)
             {
-                // Checked before each track is scheduled, so after Stop no further track starts.
-                if (!IsPlaying || IsStopping) return;
+                // Checked before each track is scheduled, so after Stop no further track starts;
+                // the scheduled channels are still awaited and the flags reset below.
+                if (!IsPlaying || IsStopping) break;
                 var ch = PlayChannel(data, interval, token);
                 var args = new AudioSequencerEventArgs(ch.Channel);
                 OnPlaying(args);
@@ -119,8 +120,9 @@ namespace WelneLio.Audio
         {
             // Wait given to the following track: Interval plus the full looped length. For
             // example, Length 2 s, LoopCount 3 and Interval 1 s give 7 s.
-            var ticks = data.Track.LoopCount.IsInfinity ? long.MaxValue : data.Length.Ticks * data.Track.LoopCount.Count;
-            return data.Track.Interval + TimeSpan.FromTicks(ticks);
+            // An infinite loop never lets the next track start.
+            if (data.Track.LoopCount.IsInfinity) return TimeSpan.MaxValue;
+            return data.Track.Interval + TimeSpan.FromTicks(data.Length.Ticks * data.Track.LoopCount.Count);
         }
 
         public virtual void Stop()

@@ -1,0 +1,8 @@
+namespace GeneratedCommon {
+	/// <summary>
+	/// Where a resource is downloaded from.
+	/// </summary>
+	public interface IResourceInfo {
+		string Url { get; }
+	}
+}

@@ -1,0 +1,26 @@
+using System;
+using System.Linq;
+
+namespace Example
+{
+    /// <summary>
+    /// One short subcommand per part; each does only the caller's and the host's part.
+    /// </summary>
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            var rest = args.Skip(1).ToArray();
+            switch (args.FirstOrDefault())
+            {
+                case "common":
+                    return CommonExample.Run(rest);
+                case "audio":
+                    return AudioExample.Run(rest);
+                default:
+                    Console.Error.WriteLine("usage: Example.exe common [name=value ...] | audio [--stop-after SECONDS] name:length:loops:interval ...");
+                    return 2;
+            }
+        }
+    }
+}

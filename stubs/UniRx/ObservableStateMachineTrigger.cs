@@ -1,0 +1,50 @@
+// Stand-in for UniRx (UniRx.Triggers.ObservableStateMachineTrigger), built on System.Reactive; not the real thing.
+using System;
+using System.Reactive.Subjects;
+using UnityEngine;
+
+namespace UniRx.Triggers
+{
+    /// <summary>A StateMachineBehaviour that publishes the states its animator enters and leaves.</summary>
+    public class ObservableStateMachineTrigger : StateMachineBehaviour
+    {
+        public class OnStateInfo
+        {
+            public Animator Animator { get; private set; }
+
+            public AnimatorStateInfo StateInfo { get; private set; }
+
+            public int LayerIndex { get; private set; }
+
+            public OnStateInfo(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+            {
+                Animator = animator;
+                StateInfo = stateInfo;
+                LayerIndex = layerIndex;
+            }
+        }
+
+        private Subject<OnStateInfo> onStateEnter;
+        private Subject<OnStateInfo> onStateExit;
+
+        public override void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+        {
+            onStateEnter?.OnNext(new OnStateInfo(animator, stateInfo, layerIndex));
+        }
+
+        public IObservable<OnStateInfo> OnStateEnterAsObservable()
+        {
+            return onStateEnter ?? (onStateEnter = new Subject<OnStateInfo>());
+        }
+
+        public override void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+        {
+            onStateExit?.OnNext(new OnStateInfo(animator, stateInfo, layerIndex));
+        }
+
+        public IObservable<OnStateInfo> OnStateExitAsObservable()
+        {
+            return onStateExit ?? (onStateExit = new Subject<OnStateInfo>());
+        }
+    }
+}

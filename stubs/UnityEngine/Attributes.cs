@@ -1,0 +1,58 @@
+// Stand-in for Unity's engine (SerializeField, RequireComponent); not the real thing.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    /// <summary>Marks a non-public field that the serializer (and Instantiate) copies.</summary>
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class SerializeField : Attribute
+    {
+    }
+
+    /// <summary>AddComponent adds the named components first when they are missing.</summary>
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
+    public sealed class RequireComponent : Attribute
+    {
+        public Type m_Type0;
+        public Type m_Type1;
+        public Type m_Type2;
+
+        public RequireComponent(Type requiredComponent)
+        {
+            m_Type0 = requiredComponent;
+        }
+
+        public RequireComponent(Type requiredComponent, Type requiredComponent2)
+        {
+            m_Type0 = requiredComponent;
+            m_Type1 = requiredComponent2;
+        }
+
+        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
+        {
+            m_Type0 = requiredComponent;
+            m_Type1 = requiredComponent2;
+            m_Type2 = requiredComponent3;
+        }
+
+        // Required types of a component type, base classes' requirements first.
+        internal static IEnumerable<Type> RequiredTypes(Type componentType)
+        {
+            var chain = new List<Type>();
+            for (var t = componentType; t != null && t != typeof(Component); t = t.BaseType)
+            {
+                chain.Insert(0, t);
+            }
+            foreach (var t in chain)
+            {
+                foreach (RequireComponent attribute in t.GetCustomAttributes(typeof(RequireComponent), false))
+                {
+                    if (attribute.m_Type0 != null) yield return attribute.m_Type0;
+                    if (attribute.m_Type1 != null) yield return attribute.m_Type1;
+                    if (attribute.m_Type2 != null) yield return attribute.m_Type2;
+                }
+            }
+        }
+    }
+}
