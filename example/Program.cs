@@ -17,8 +17,10 @@ namespace Example
                     return CommonExample.Run(rest);
                 case "audio":
                     return AudioExample.Run(rest);
+                case "resources":
+                    return ResourcesExample.Run(rest);
                 default:
-                    Console.Error.WriteLine("usage: Example.exe common [name=value ...] | audio [--stop-after SECONDS] name:length:loops:interval ...");
+                    Console.Error.WriteLine("usage: Example.exe common [name=value ...] | audio [--stop-after SECONDS] name:length:loops:interval ... | resources [--port PORT]");
                     return 2;
             }
         }

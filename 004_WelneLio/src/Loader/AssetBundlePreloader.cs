@@ -108,9 +108,9 @@ namespace WelneLio.Loader
                 }
                 errors.Clear();
 
+                ++index;
                 if (progressUpdated != null)
                     progressUpdated.Report((float)index / (float)allCount);
-                ++index;
             }
             cancelToken.ThrowIfCancellationRequested();
         }

@@ -62,12 +62,27 @@ namespace WelneLio.Storage
 
         public void Move(string sourceFileName, string destFileName)
         {
-            throw new NotImplementedException();
+            var source = CombineWithBasePath(sourceFileName);
+            var dest = CombineWithBasePath(destFileName);
+            if (!UnityEngine.PlayerPrefs.HasKey(source))
+                throw new FileNotFoundException("Could not find the key.", source);
+            if (UnityEngine.PlayerPrefs.HasKey(dest))
+                throw new IOException($"The key already exists: {dest}");
+
+            UnityEngine.PlayerPrefs.SetString(dest, UnityEngine.PlayerPrefs.GetString(source));
+            UnityEngine.PlayerPrefs.DeleteKey(source);
         }
 
         public void Copy(string sourceFileName, string destFileName, bool overwrite)
         {
-            throw new NotImplementedException();
+            var source = CombineWithBasePath(sourceFileName);
+            var dest = CombineWithBasePath(destFileName);
+            if (!UnityEngine.PlayerPrefs.HasKey(source))
+                throw new FileNotFoundException("Could not find the key.", source);
+            if (!overwrite && UnityEngine.PlayerPrefs.HasKey(dest))
+                throw new IOException($"The key already exists: {dest}");
+
+            UnityEngine.PlayerPrefs.SetString(dest, UnityEngine.PlayerPrefs.GetString(source));
         }
     }
 }
