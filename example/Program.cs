@@ -19,8 +19,10 @@ namespace Example
                     return AudioExample.Run(rest);
                 case "resources":
                     return ResourcesExample.Run(rest);
+                case "game":
+                    return GameExample.Run(rest);
                 default:
-                    Console.Error.WriteLine("usage: Example.exe common [name=value ...] | audio [--stop-after SECONDS] name:length:loops:interval ... | resources [--port PORT]");
+                    Console.Error.WriteLine("usage: Example.exe common [name=value ...] | audio [--stop-after SECONDS] name:length:loops:interval ... | resources [--port PORT] | game [--save DIR] [--key KEY] [--server-port PORT] [--character ID] op ...");
                     return 2;
             }
         }

@@ -5,7 +5,6 @@ using WelneLio.Inventories;
 
 using GeneratedCommon;
 
-using BrateVo.DotRike.Game.Collections;
 
 
 namespace BrateVo.DotRike.Game

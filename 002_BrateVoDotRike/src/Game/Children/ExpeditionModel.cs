@@ -1,0 +1,33 @@
+using System;
+using System.Linq;
+using GeneratedCommon.Repository;
+using WelneLio.Inventories;
+
+namespace BrateVo.DotRike.Game.Children
+{
+    /// <summary>
+    /// Expeditions open once a dungeon has been reached down to the unlocking floor; each costs a ticket.
+    /// </summary>
+    public class ExpeditionModel : ChildModelBase
+    {
+        public bool IsUnlocked { get; private set; }
+
+        public INotifyItemChangedItem<int> ExpeditionTicket => Parent.Repository.ExpeditionTicket;
+
+        public void UpdateUnlockState()
+        {
+            var floor = Parent.Masters.DungeonSettingMaster.ExpeditionUnlockFloor;
+            IsUnlocked = Parent.Repository.DungeonRecords.Items.Any(x => x.MaxFloor >= floor);
+        }
+
+        public void AddExpeditionTicket(int count)
+        {
+            var after = Math.Max(0, ExpeditionTicket.Item + count);
+            Parent.Repository.ChangeImmediate(new[]
+            {
+                new SyncDifferenceItem("ExpeditionTicket", InventoryItemChangedArg.Update(after)),
+            });
+            Parent.SaveSyncResult();
+        }
+    }
+}

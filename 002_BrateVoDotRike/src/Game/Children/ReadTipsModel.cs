@@ -1,0 +1,6 @@
+namespace BrateVo.DotRike.Game.Children
+{
+    public class ReadTipsModel : ChildModelBase
+    {
+    }
+}

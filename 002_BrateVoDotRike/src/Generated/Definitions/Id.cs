@@ -1,0 +1,25 @@
+using GeneratedCommon;
+using WelneLio.Inventories;
+
+namespace GeneratedCommon.Definitions
+{
+    /// <summary>
+    /// An id held in an inventory, such as an equipped item's id or a bought product's master id.
+    /// </summary>
+    public sealed class Id : IIdentifiable, ITypeAlias<int>
+    {
+        public int Value { get; }
+
+        public Id(int value)
+        {
+            Value = value;
+        }
+
+        Identity IIdentifiable.Id => Value.ToIdentity();
+
+        public static explicit operator Id(int value) => new Id(value);
+
+        public override bool Equals(object obj) => obj is Id other && other.Value == Value;
+        public override int GetHashCode() => Value;
+    }
+}

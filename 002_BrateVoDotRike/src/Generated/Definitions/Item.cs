@@ -1,0 +1,108 @@
+using GeneratedCommon.Dependency;
+using Newtonsoft.Json;
+using WelneLio.Inventories;
+
+namespace GeneratedCommon.Definitions
+{
+    /// <summary>
+    /// An item the player holds. Value is the count of a stack (arrows) or the item's own number.
+    /// </summary>
+    public class Item : IIdentifiable
+    {
+        public int Id { get; }
+        public int ItemMasterId { get; }
+        public int Value { get; set; }
+        public int[] BonusAbility { get; }
+        public bool IsCursed { get; }
+
+        [JsonIgnore]
+        public ItemMaster ItemMaster { get; private set; }
+
+        public Item(int id, int itemMasterId, int value, int[] bonusAbility = null, bool isCursed = false)
+        {
+            Id = id;
+            ItemMasterId = itemMasterId;
+            Value = value;
+            BonusAbility = bonusAbility;
+            IsCursed = isCursed;
+        }
+
+        Identity IIdentifiable.Id => Id.ToIdentity();
+
+        public void SetRepository(MasterRepository masters)
+        {
+            ItemMaster = masters.GetItem(ItemMasterId);
+        }
+    }
+
+    /// <summary>
+    /// The headgear a character wears; one per character.
+    /// </summary>
+    public class EquippedHeadgear : IIdentifiable
+    {
+        public int CharacterMasterId { get; }
+        public int ItemMasterId { get; }
+
+        [JsonIgnore]
+        public ItemMaster ItemMaster { get; private set; }
+
+        public EquippedHeadgear(int characterMasterId, int itemMasterId)
+        {
+            CharacterMasterId = characterMasterId;
+            ItemMasterId = itemMasterId;
+        }
+
+        Identity IIdentifiable.Id => CharacterMasterId.ToIdentity();
+
+        public void SetRepository(MasterRepository masters)
+        {
+            ItemMaster = masters.GetItem(ItemMasterId);
+        }
+    }
+
+    /// <summary>
+    /// An item master and an amount given as a reward: gold, tickets and medals by value, other items as one item of that value.
+    /// </summary>
+    public class RewardItem
+    {
+        public int ItemMasterId { get; }
+        public int Value { get; }
+
+        [JsonIgnore]
+        public ItemMaster ItemMaster { get; private set; }
+
+        public RewardItem(int itemMasterId, int value)
+        {
+            ItemMasterId = itemMasterId;
+            Value = value;
+        }
+
+        public void SetRepository(MasterRepository masters)
+        {
+            ItemMaster = masters.GetItem(ItemMasterId);
+        }
+    }
+
+    /// <summary>
+    /// The deepest floor reached in a dungeon.
+    /// </summary>
+    public class DungeonRecord : IIdentifiable
+    {
+        public int DungeonMasterId { get; }
+        public int MaxFloor { get; }
+
+        public DungeonRecord(int dungeonMasterId, int maxFloor)
+        {
+            DungeonMasterId = dungeonMasterId;
+            MaxFloor = maxFloor;
+        }
+
+        Identity IIdentifiable.Id => DungeonMasterId.ToIdentity();
+    }
+
+    public enum ItemStorageType
+    {
+        Baggage,
+        Storehouse,
+    }
+}
