@@ -21,8 +21,10 @@ namespace Example
                     return ResourcesExample.Run(rest);
                 case "game":
                     return GameExample.Run(rest);
+                case "navigation":
+                    return NavigationExample.Run(rest);
                 default:
-                    Console.Error.WriteLine("usage: Example.exe common [name=value ...] | audio [--stop-after SECONDS] name:length:loops:interval ... | resources [--port PORT] | game [--save DIR] [--key KEY] [--server-port PORT] [--character ID] op ...");
+                    Console.Error.WriteLine("usage: Example.exe common [name=value ...] | audio [--stop-after SECONDS] name:length:loops:interval ... | resources [--port PORT] | game [--save DIR] [--key KEY] [--server-port PORT] [--character ID] op ... | navigation [--debug-start]");
                     return 2;
             }
         }

@@ -34,11 +34,26 @@ namespace WelneLio
         /// <summary>
         /// Runs the coroutine; the task completes when it ends, and faults with what it throws.
         /// </summary>
-        public static Task StartCoroutine(IEnumerator routine)
+        public static Task StartCoroutine(IEnumerator routine) => StartCoroutine(routine, null);
+
+        /// <summary>
+        /// Runs the coroutine on owner (on the hidden runner when null): it stops when owner's object is destroyed.
+        /// </summary>
+        public static Task StartCoroutine(IEnumerator routine, MonoBehaviour owner)
         {
             var tcs = new TaskCompletionSource<bool>();
-            Runner.StartCoroutine(Run(routine, tcs));
+            (owner ?? Runner).StartCoroutine(Run(routine, tcs));
             return tcs.Task;
+        }
+
+        /// <summary>
+        /// Completes after the given seconds of game time, counted by owner's coroutine.
+        /// </summary>
+        public static Task Delay(float seconds, MonoBehaviour owner) => StartCoroutine(WaitSeconds(seconds), owner);
+
+        static IEnumerator WaitSeconds(float seconds)
+        {
+            yield return new WaitForSeconds(seconds);
         }
 
         /// <summary>

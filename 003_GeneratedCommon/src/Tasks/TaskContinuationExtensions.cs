@@ -15,6 +15,11 @@ namespace GeneratedCommon.Tasks {
 			action();
 		}
 
+		public static async Task<TResult> OnSuccess<TResult>( this Task task, Func<TResult> func ) {
+			await task;
+			return func();
+		}
+
 		public static async Task<TResult> OnSuccessWithTask<T, TResult>( this Task<T> task, Func<T, Task<TResult>> func ) => await func( await task );
 
 		public static async Task OnSuccessWithTask<T>( this Task<T> task, Func<T, Task> func ) => await func( await task );

@@ -65,9 +65,10 @@ namespace TaskNavigation.Behaviours
 		private async Task<T> LoadFromAssetAsync<T>(Func<Task> onDestroying) where T : TView
 		{
 			var sceneName = GetSceneName(typeof(T));
+			var oldPage = GetOldPageView();
 			var tLoadInstance = LoadFromPrefabOrSceneAsync<T>(sceneName);
 
-			var tOldPageDestroyed = onDestroying().OnSuccess(() => DestroyOrStoreToCacheOldPage());
+			var tOldPageDestroyed = onDestroying().OnSuccess(() => DestroyOrStoreToCacheOldPage(oldPage));
 
 			await Task.WhenAll(tLoadInstance, tOldPageDestroyed);
 
@@ -124,7 +125,7 @@ namespace TaskNavigation.Behaviours
 			if (_cache.TryGetValue(typeOfT, out var page) == false) return null;
 
 			await onDestroying();
-			DestroyOrStoreToCacheOldPage();
+			DestroyOrStoreToCacheOldPage(GetOldPageView());
 
 			var pageObject = FindPageObject(page.gameObject);
 			if (pageObject.transform.parent != _container)
@@ -161,9 +162,8 @@ namespace TaskNavigation.Behaviours
 
 		private TView GetOldPageView() => _container.GetComponentInChildren<TView>();
 
-		private void DestroyOrStoreToCacheOldPage()
+		private void DestroyOrStoreToCacheOldPage(TView page)
 		{
-			var page = GetOldPageView();
 			var pageObject = page != null ? FindPageObject(page.gameObject) : null;
 			var cacheable = page as ICacheablePage;
 			if (cacheable != null)

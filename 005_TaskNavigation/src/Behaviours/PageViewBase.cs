@@ -7,8 +7,6 @@ using System.Threading.Tasks;
 using GeneratedCommon.Tasks;
 using WelneLio;
 using WelneLio.UI.Controls;
-using OcRx.Components;
-using OcRx.Components.Resources;
 using TaskNavigation.Navigatables;
 using TaskNavigation.Navigation;
 using TaskStateMachine;

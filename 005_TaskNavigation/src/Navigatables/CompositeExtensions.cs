@@ -5,7 +5,6 @@ using TaskNavigation.Behaviours;
 using TaskNavigation.GroupNavigation;
 using TaskNavigation.Navigation;
 using UnityEngine;
-using WelneLio.Traits;
 
 namespace TaskNavigation.Navigatables
 {

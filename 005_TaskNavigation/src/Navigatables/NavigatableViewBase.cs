@@ -1,5 +1,4 @@
 using WelneLio.Resource;
-using WelneLio.Resource.Addressables;
 using WelneLio.Timeline;
 using WelneLio.UI.Controls;
 using System;
@@ -11,10 +10,10 @@ using System.Reactive.Subjects;
 using System.Threading;
 using System.Threading.Tasks;
 using TaskNavigation.Behaviours;
+using TaskNavigation.Navigation;
 using UniRx.Triggers;
 using UnityEngine;
 using UnityEngine.UI;
-using WelneLio.Traits;
 using TaskStateMachine;
 
 using GeneratedCommon.Tasks;
@@ -25,7 +24,7 @@ namespace TaskNavigation.Navigatables
 	/// <summary>
 	/// 画面の基底クラスです
 	/// </summary>
-	public class NavigatableViewBase : AsyncFrameworkElement
+	public class NavigatableViewBase : AsyncFrameworkElement, IPageNavigationTokenGetter
 	{
 		#region static methods
 
@@ -75,6 +74,8 @@ namespace TaskNavigation.Navigatables
 		/// </summary>
 		public bool IsNavigationCanceled => NavigationToken.IsCancellationRequested;
 
+		CancellationToken IPageNavigationTokenGetter.GetPageNavigationToken() => NavigationToken;
+
 
 		/// <summary>
 		/// メインシーン
@@ -105,6 +106,7 @@ namespace TaskNavigation.Navigatables
 		protected override void AwakeInternal()
 		{
 			AddReferenceCount();
+			this.SetDataBagValue<IPageNavigationTokenGetter>(this);
 			if (HasFadeIn && ForegroundCanvasGroup != null) ForegroundCanvasGroup.alpha = 0f;
 			var scene = FindObjectOfType<MainSceneBase>();
 			if (scene != null)

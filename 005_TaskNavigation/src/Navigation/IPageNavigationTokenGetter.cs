@@ -1,7 +1,5 @@
 using System.Threading;
 using WelneLio;
-using OcRx.Components;
-using OcRx.Tasks;
 using TaskNavigation.Navigatables;
 using TaskStateMachine;
 

@@ -245,7 +245,7 @@ namespace TaskNavigation.Navigation
 			/* 前回のナビゲートがキャンセル以外で完了していなければここで待つ */
 			if (lastNavigation != null && !lastNavigation.IsCompleted)
 			{
-				await lastNavigation;
+				await lastNavigation.NoThrow(true);
 			}
 
 			if (MainScene == null) throw new NavigationUnrecoverableException($"main scene not found", null);

@@ -1,7 +1,4 @@
-using WelneLio.UI.Annotations;
 using WelneLio.UI.Controls;
-using WelneLio.UI.ViewModels;
-using OcRx.Command;
 using TaskNavigation.Navigation;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using WelneLio.Resource;
-using WelneLio.Traits;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reactive.Linq;
