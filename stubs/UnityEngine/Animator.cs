@@ -128,29 +128,9 @@ namespace UnityEngine
             if (!m_Triggers.Any(x => x.Key == name)) m_Triggers.Add(new KeyValuePair<string, int>(name, Time.frameCount));
         }
 
-        public void ResetTrigger(string name)
-        {
-            m_Triggers.RemoveAll(x => x.Key == name);
-        }
-
         public void SetInteger(string name, int value)
         {
             if (CheckParameter(name, AnimatorControllerParameterType.Int)) m_Values[name] = value;
-        }
-
-        public int GetInteger(string name)
-        {
-            return m_Values.TryGetValue(name, out var value) ? (int)value : 0;
-        }
-
-        public void SetBool(string name, bool value)
-        {
-            if (CheckParameter(name, AnimatorControllerParameterType.Bool)) m_Values[name] = value;
-        }
-
-        public bool GetBool(string name)
-        {
-            return m_Values.TryGetValue(name, out var value) && (bool)value;
         }
 
         /// <summary>This animator's first StateMachineBehaviour of the type.</summary>

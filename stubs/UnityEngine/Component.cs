@@ -99,19 +99,6 @@ namespace UnityEngine
             return Coroutines.Start(this, routine);
         }
 
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null) Coroutines.Stop(routine);
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (var c in m_Coroutines.ToArray())
-            {
-                if (c.m_Root == routine) Coroutines.Stop(c);
-            }
-        }
-
         public void StopAllCoroutines()
         {
             foreach (var c in m_Coroutines.ToArray())

@@ -16,15 +16,7 @@ namespace UnityEngine
         private static HashSet<int> s_Mouse = new HashSet<int>();
         private static HashSet<string> s_Buttons = new HashSet<string>();
 
-        public static bool GetKey(KeyCode key) => s_Keys.Contains(key);
-
-        public static bool GetKeyDown(KeyCode key) => s_Keys.Contains(key);
-
         public static bool GetKeyUp(KeyCode key) => s_Keys.Contains(key);
-
-        public static bool GetMouseButton(int button) => s_Mouse.Contains(button);
-
-        public static bool GetMouseButtonDown(int button) => s_Mouse.Contains(button);
 
         public static bool GetMouseButtonUp(int button) => s_Mouse.Contains(button);
 

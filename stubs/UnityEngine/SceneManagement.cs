@@ -31,11 +31,6 @@ namespace UnityEngine.SceneManagement
 
         public int handle => m_Data?.handle ?? 0;
 
-        public bool IsValid()
-        {
-            return m_Data != null;
-        }
-
         public GameObject[] GetRootGameObjects()
         {
             if (!isLoaded) throw new ArgumentException("The scene is not loaded.");

@@ -6,13 +6,7 @@ namespace UnityEngine
     {
         public static float time { get; private set; }
 
-        public static float deltaTime => Engine.FrameTime;
-
-        public static float unscaledDeltaTime => Engine.FrameTime;
-
         public static int frameCount { get; private set; }
-
-        public static float realtimeSinceStartup => time;
 
         internal static void Advance()
         {

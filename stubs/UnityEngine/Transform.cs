@@ -32,14 +32,6 @@ namespace UnityEngine
             }
         }
 
-        public int childCount => m_Children.Count;
-
-        public Transform GetChild(int index)
-        {
-            if (index < 0 || index >= m_Children.Count) throw new UnityException("Transform child out of bounds");
-            return m_Children[index];
-        }
-
         public void SetParent(Transform parent)
         {
             SetParent(parent, true);

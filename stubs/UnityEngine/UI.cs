@@ -88,7 +88,6 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public abstract class Graphic : MonoBehaviour
     {
-        public RectTransform rectTransform => (RectTransform)transform;
     }
 
     /// <summary>A label (text and alignment are kept, nothing is drawn).</summary>

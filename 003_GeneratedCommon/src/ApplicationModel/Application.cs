@@ -5,17 +5,11 @@ namespace GeneratedCommon.ApplicationModel {
 	/// The running application: where exceptions that no caller awaits are reported.
 	/// </summary>
 	public class Application {
-		public static Application Current { get; set; } = new Application();
+		public static Application Current { get; } = new Application();
 
 		/// <summary>
-		/// Raised for each reported exception; without a handler the exception is written to the error output.
+		/// Writes the exception to the error output.
 		/// </summary>
-		public event Action<Exception> UnhandledException;
-
-		public virtual void ReportUnhandledException( Exception ex ) {
-			var handler = UnhandledException;
-			if( handler != null ) handler( ex );
-			else Console.Error.WriteLine( ex );
-		}
+		public void ReportUnhandledException( Exception ex ) => Console.Error.WriteLine( ex );
 	}
 }

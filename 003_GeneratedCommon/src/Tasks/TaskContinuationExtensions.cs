@@ -20,8 +20,6 @@ namespace GeneratedCommon.Tasks {
 			return func();
 		}
 
-		public static async Task<TResult> OnSuccessWithTask<T, TResult>( this Task<T> task, Func<T, Task<TResult>> func ) => await func( await task );
-
 		public static async Task OnSuccessWithTask<T>( this Task<T> task, Func<T, Task> func ) => await func( await task );
 	}
 }
