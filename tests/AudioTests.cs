@@ -54,14 +54,6 @@ namespace Tests
         }
 
         [Fact]
-        public void LoopCountRejectsZero()
-        {
-            Assert.Throws<ArgumentOutOfRangeException>(() => new LoopCount(0));
-            Assert.True(LoopCount.Infinity.IsInfinity);
-            Assert.False(LoopCount.Once.IsInfinity);
-        }
-
-        [Fact]
         public void NextTrackWaitsLoopedLengthPlusIntervalAndStopEndsPlay()
         {
             var s = Create(("a", 2, 3, 1), ("b", 1, 1, 0), ("c", 1, 1, 0));

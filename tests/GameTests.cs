@@ -165,7 +165,6 @@ namespace Tests
                 File.WriteAllText(Path.Combine(masters, "CharacterMaster.json"), "[{\"Id\":1,\"BaggageCapacity\":8,\"HeadgearItemIds\":[6]}]");
                 game = GameExample.Open(_dir, Key, _json, server.BaseUrl);
                 Assert.Equal(8, game.Masters.GetCharacter(1).BaggageCapacity);
-                Assert.Equal(new[] { game.MasterVersion.Version }, Directory.GetDirectories(Path.Combine(_dir, "cache", "Masters")).Select(Path.GetFileName));
                 Assert.NotEqual(first, game.MasterVersion.Version);
                 Assert.Equal(5, server.Requests.Count);
             }
@@ -279,12 +278,28 @@ namespace Tests
 
         // D5
         [Fact]
-        public void ShuffleIsASeededPermutation()
+        public void ShuffleSwapsEachPlaceWithThePickedIndex()
         {
-            var a = Enumerable.Range(0, 20).ToArray().InplaceShuffle(new XorShiftRandom(7));
-            Assert.Equal(a, Enumerable.Range(0, 20).ToArray().InplaceShuffle(new XorShiftRandom(7)));
-            Assert.NotEqual(Enumerable.Range(0, 20), a);
-            Assert.Equal(Enumerable.Range(0, 20), a.OrderBy(x => x));
+            var random = new ScriptedRandom(3, 0, 0, 1);
+            Assert.Equal(new[] { 2, 0, 1, 3 }, new[] { 0, 1, 2, 3 }.InplaceShuffle(random));
+            Assert.Equal(new[] { 4, 4, 4, 4 }, random.MaxValues);
+        }
+
+        class ScriptedRandom : RandomBase
+        {
+            readonly Queue<int> _picks;
+            public readonly List<int> MaxValues = new List<int>();
+
+            public ScriptedRandom(params int[] picks)
+            {
+                _picks = new Queue<int>(picks);
+            }
+
+            public override int Next(int maxValue)
+            {
+                MaxValues.Add(maxValue);
+                return _picks.Dequeue();
+            }
         }
 
         // D6

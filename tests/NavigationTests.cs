@@ -54,6 +54,8 @@ namespace Tests
             Assert.Equal(new[] { "(click Next)", "Disposing APage", "NavigatingTo APage", "Destroying APage", "NavigatedFrom BPage", "DataContextChanged BPage", "Loaded BPage" }, _log);
             Assert.Equal(new[] { 1, 2 }, _navigator.StateStack);
             Assert.Same(b.transform.parent, main.transform.Find("Pages"));
+            UnityEngine.Object.DestroyImmediate(main.GetComponent<WelneLio.TaskHelperBehaviour>());
+            Assert.Null(UnityEngine.Object.FindObjectOfType<WelneLio.TaskHelperBehaviour>()); // TaskHelper ran on the main scene's, making none
 
             Click(b, "Back");
             Click(Loaded<APage>(), "Close");

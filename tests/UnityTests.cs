@@ -106,11 +106,13 @@ namespace Tests
         }
 
         [Fact]
-        public void DownloadRetriesAnEmptyBody()
+        public void DownloadRetriesAnEmptyBodyAndCachesNothing()
         {
             File.WriteAllBytes(Path.Combine(_served, "empty.bin"), new byte[0]);
-            Assert.Empty(ResourcesExample.Wait(Infos("empty.bin")[0].GetBytesLoader(null).LoadAsync()));
+            var info = Infos("empty.bin")[0];
+            Assert.Empty(ResourcesExample.Wait(info.GetBytesLoader(_storage).LoadAsync()));
             Assert.Equal(5, _server.Requests);
+            Assert.False(info.IsCached(_storage));
         }
 
         [Fact]

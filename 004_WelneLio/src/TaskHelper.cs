@@ -8,19 +8,23 @@ using UnityEngine;
 namespace WelneLio
 {
     /// <summary>
-    /// Coroutines and frame waits as Tasks, run by a behaviour that the engine's frames drive.
+    /// コルーチンとフレーム待ちをTaskとして扱う
     /// </summary>
     public static class TaskHelper
     {
         static TaskHelperBehaviour _runner;
 
         /// <summary>
-        /// The behaviour that runs the coroutines: on a hidden object that survives scene loads, made when first needed.
+        /// コルーチンを実行するビヘイビア。シーン上のものを使い、無ければシーンをまたいで残るオブジェクトを作る
         /// </summary>
         static TaskHelperBehaviour Runner
         {
             get
             {
+                if (_runner == null)
+                {
+                    _runner = UnityEngine.Object.FindObjectOfType<TaskHelperBehaviour>();
+                }
                 if (_runner == null)
                 {
                     var go = new GameObject("[TaskHelper]");
@@ -32,12 +36,12 @@ namespace WelneLio
         }
 
         /// <summary>
-        /// Runs the coroutine; the task completes when it ends, and faults with what it throws.
+        /// コルーチンを実行し、終了で完了、例外で失敗するTaskを返す
         /// </summary>
         public static Task StartCoroutine(IEnumerator routine) => StartCoroutine(routine, null);
 
         /// <summary>
-        /// Runs the coroutine on owner (on the hidden runner when null): it stops when owner's object is destroyed.
+        /// ownerでコルーチンを実行する（nullならRunner）。ownerが破棄されると止まる
         /// </summary>
         public static Task StartCoroutine(IEnumerator routine, MonoBehaviour owner)
         {
@@ -47,7 +51,7 @@ namespace WelneLio
         }
 
         /// <summary>
-        /// Completes after the given seconds of game time, counted by owner's coroutine.
+        /// ownerのコルーチンで指定秒数待つ
         /// </summary>
         public static Task Delay(float seconds, MonoBehaviour owner) => StartCoroutine(WaitSeconds(seconds), owner);
 
@@ -57,7 +61,7 @@ namespace WelneLio
         }
 
         /// <summary>
-        /// Completes after the given number of frames.
+        /// 指定フレーム数待つ
         /// </summary>
         public static Task DelayFrame(int frameCount)
         {
@@ -70,7 +74,7 @@ namespace WelneLio
                 yield return null;
         }
 
-        // Steps the routine and the routines it yields, as the engine would, catching what they throw.
+        // 入れ子のコルーチンも順に進め、例外をTaskに渡す
         static IEnumerator Run(IEnumerator routine, TaskCompletionSource<bool> tcs)
         {
             var stack = new Stack<IEnumerator>();
@@ -107,7 +111,7 @@ namespace WelneLio
     }
 
     /// <summary>
-    /// The behaviour on which TaskHelper runs its coroutines.
+    /// TaskHelperがコルーチンを実行するビヘイビア
     /// </summary>
     public class TaskHelperBehaviour : MonoBehaviour
     {
@@ -116,7 +120,7 @@ namespace WelneLio
     public static class AsyncOperationExtensions
     {
         /// <summary>
-        /// Lets an AsyncOperation be awaited: it resumes when the engine's frames complete the operation.
+        /// AsyncOperationをawaitできるようにする
         /// </summary>
         public static TaskAwaiter GetAwaiter(this AsyncOperation operation)
         {

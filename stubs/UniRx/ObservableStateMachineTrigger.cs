@@ -10,17 +10,11 @@ namespace UniRx.Triggers
     {
         public class OnStateInfo
         {
-            public Animator Animator { get; private set; }
-
             public AnimatorStateInfo StateInfo { get; private set; }
 
-            public int LayerIndex { get; private set; }
-
-            public OnStateInfo(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+            public OnStateInfo(AnimatorStateInfo stateInfo)
             {
-                Animator = animator;
                 StateInfo = stateInfo;
-                LayerIndex = layerIndex;
             }
         }
 
@@ -29,7 +23,7 @@ namespace UniRx.Triggers
 
         public override void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
         {
-            onStateEnter?.OnNext(new OnStateInfo(animator, stateInfo, layerIndex));
+            onStateEnter?.OnNext(new OnStateInfo(stateInfo));
         }
 
         public IObservable<OnStateInfo> OnStateEnterAsObservable()
@@ -39,7 +33,7 @@ namespace UniRx.Triggers
 
         public override void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
         {
-            onStateExit?.OnNext(new OnStateInfo(animator, stateInfo, layerIndex));
+            onStateExit?.OnNext(new OnStateInfo(stateInfo));
         }
 
         public IObservable<OnStateInfo> OnStateExitAsObservable()

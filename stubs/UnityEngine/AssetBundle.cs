@@ -103,16 +103,6 @@ namespace UnityEngine
             return m_Unloaded ? new string[0] : m_Entries.Select(x => x.path).ToArray();
         }
 
-        public Object LoadAsset(string name)
-        {
-            return LoadAsset(name, typeof(Object));
-        }
-
-        public T LoadAsset<T>(string name) where T : Object
-        {
-            return (T)LoadAsset(name, typeof(T));
-        }
-
         /// <summary>The asset named by its full path or its file name (with or without extension), if it can be of the type.</summary>
         public Object LoadAsset(string name, Type type)
         {
@@ -125,16 +115,6 @@ namespace UnityEngine
                     || Path.GetFileNameWithoutExtension(x.path) == wanted)
                 .Select(x => AsType(x, type))
                 .FirstOrDefault(x => !ReferenceEquals(x, null));
-        }
-
-        public Object[] LoadAllAssets()
-        {
-            return LoadAllAssets(typeof(Object));
-        }
-
-        public T[] LoadAllAssets<T>() where T : Object
-        {
-            return LoadAllAssets(typeof(T)).Cast<T>().ToArray();
         }
 
         public Object[] LoadAllAssets(Type type)

@@ -17,8 +17,6 @@ namespace UnityEngine
 
         public bool isDone { get; private set; }
 
-        public float progress { get; private set; }
-
         public event Action<AsyncOperation> completed
         {
             add
@@ -36,7 +34,6 @@ namespace UnityEngine
         {
             if (isDone) return;
             isDone = true;
-            progress = 1f;
             var handlers = m_Completed;
             m_Completed = null;
             if (handlers == null) return;

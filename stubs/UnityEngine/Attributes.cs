@@ -15,25 +15,10 @@ namespace UnityEngine
     public sealed class RequireComponent : Attribute
     {
         public Type m_Type0;
-        public Type m_Type1;
-        public Type m_Type2;
 
         public RequireComponent(Type requiredComponent)
         {
             m_Type0 = requiredComponent;
-        }
-
-        public RequireComponent(Type requiredComponent, Type requiredComponent2)
-        {
-            m_Type0 = requiredComponent;
-            m_Type1 = requiredComponent2;
-        }
-
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
-        {
-            m_Type0 = requiredComponent;
-            m_Type1 = requiredComponent2;
-            m_Type2 = requiredComponent3;
         }
 
         // Required types of a component type, base classes' requirements first.
@@ -48,9 +33,7 @@ namespace UnityEngine
             {
                 foreach (RequireComponent attribute in t.GetCustomAttributes(typeof(RequireComponent), false))
                 {
-                    if (attribute.m_Type0 != null) yield return attribute.m_Type0;
-                    if (attribute.m_Type1 != null) yield return attribute.m_Type1;
-                    if (attribute.m_Type2 != null) yield return attribute.m_Type2;
+                    yield return attribute.m_Type0;
                 }
             }
         }

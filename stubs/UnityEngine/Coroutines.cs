@@ -36,23 +36,6 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Base of custom waits: the coroutine waits while keepWaiting is true, checked once per frame.</summary>
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-
-        public object Current => null;
-
-        public bool MoveNext()
-        {
-            return keepWaiting;
-        }
-
-        public virtual void Reset()
-        {
-        }
-    }
-
     /// <summary>
     /// The coroutine scheduler. A coroutine runs at once up to its first yield; a yielded IEnumerator runs
     /// nested at once and its parent goes on when it ends; null and unknown values wait for the next frame;

@@ -11,19 +11,9 @@ namespace UnityEngine
             Console.WriteLine(Format(message));
         }
 
-        public static void Log(object message, Object context)
-        {
-            Log(message);
-        }
-
         public static void LogWarning(object message)
         {
             Console.Error.WriteLine("Warning: " + Format(message));
-        }
-
-        public static void LogWarning(object message, Object context)
-        {
-            LogWarning(message);
         }
 
         public static void LogError(object message)
@@ -31,19 +21,9 @@ namespace UnityEngine
             Console.Error.WriteLine("Error: " + Format(message));
         }
 
-        public static void LogError(object message, Object context)
-        {
-            LogError(message);
-        }
-
         public static void LogException(Exception exception)
         {
             Console.Error.WriteLine("Exception: " + exception);
-        }
-
-        public static void LogException(Exception exception, Object context)
-        {
-            LogException(exception);
         }
 
         private static string Format(object message)

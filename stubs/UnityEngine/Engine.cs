@@ -17,14 +17,12 @@ namespace UnityEngine
 
         internal readonly int handle = s_NextHandle++;
         internal readonly string name;
-        internal readonly int buildIndex;
         internal readonly List<GameObject> roots = new List<GameObject>();
         internal bool isLoaded;
 
-        internal SceneData(string name, int buildIndex)
+        internal SceneData(string name)
         {
             this.name = name;
-            this.buildIndex = buildIndex;
         }
     }
 
@@ -110,7 +108,7 @@ namespace UnityEngine
         internal const float FrameTime = 1f / 60f;
 
         // Marks objects created while a prefab is being built: they belong to no scene.
-        internal static readonly SceneData AssetSpace = new SceneData("(assets)", -1);
+        internal static readonly SceneData AssetSpace = new SceneData("(assets)");
 
         internal static EngineSynchronizationContext context = new EngineSynchronizationContext();
         internal static bool inFrame;
@@ -344,7 +342,7 @@ namespace UnityEngine
             if (creationTargets.Count > 0) return creationTargets.Peek();
             if (activeScene == null)
             {
-                var implicitScene = new SceneData("Untitled", -1) { isLoaded = true };
+                var implicitScene = new SceneData("Untitled") { isLoaded = true };
                 scenes.Add(implicitScene);
                 activeScene = implicitScene;
             }
@@ -385,7 +383,7 @@ namespace UnityEngine
         internal static void MoveToDontDestroyOnLoad(GameObject root)
         {
             if (root.m_Scene == null) return;
-            if (dontDestroyOnLoad == null) dontDestroyOnLoad = new SceneData("DontDestroyOnLoad", -1) { isLoaded = true };
+            if (dontDestroyOnLoad == null) dontDestroyOnLoad = new SceneData("DontDestroyOnLoad") { isLoaded = true };
             if (root.m_Scene == dontDestroyOnLoad) return;
             root.m_Scene.roots.RemoveReference(root);
             dontDestroyOnLoad.roots.Add(root);
@@ -419,13 +417,13 @@ namespace UnityEngine
         }
 
         /// <summary>Builds a scene with the host's build action and wakes its objects.</summary>
-        internal static SceneData LoadScene(string name, int buildIndex, Action build, LoadSceneMode mode)
+        internal static SceneData LoadScene(string name, Action build, LoadSceneMode mode)
         {
             if (mode == LoadSceneMode.Single)
             {
                 foreach (var other in scenes.ToArray()) UnloadScene(other, true);
             }
-            var scene = new SceneData(name, buildIndex);
+            var scene = new SceneData(name);
             creationTargets.Push(scene);
             try
             {

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -16,10 +15,6 @@ namespace UnityEngine
 
         // The scene the object lives in; null for prefab assets (they never receive messages).
         internal SceneData m_Scene;
-
-        public GameObject() : this("New Game Object")
-        {
-        }
 
         public GameObject(string name) : this(name, new Type[0])
         {
@@ -57,8 +52,6 @@ namespace UnityEngine
                 return ReferenceEquals(parent, null) || parent.gameObject.activeInHierarchy;
             }
         }
-
-        public Scene scene => new Scene(m_Scene);
 
         public void SetActive(bool value)
         {
@@ -147,11 +140,6 @@ namespace UnityEngine
         public T[] GetComponents<T>()
         {
             return m_Components.Where(c => !c.m_Destroyed && c is T).Cast<T>().ToArray();
-        }
-
-        public T GetComponentInChildren<T>()
-        {
-            return GetComponentInChildren<T>(false);
         }
 
         public T GetComponentInChildren<T>(bool includeInactive)

@@ -8,15 +8,12 @@ using System.Text;
 namespace UnityEngine
 {
     /// <summary>
-    /// Player preferences kept in a file, so that a later run sees what an earlier one wrote. The file is
-    /// PlayerPrefs.FilePath if the host set it, else the path in the environment variable
-    /// UNITY_STANDIN_PLAYERPREFS, else PlayerPrefs.txt in the UnityEngineStandIn folder of the local
-    /// application data. One line per key: base64(UTF-8 key):base64(UTF-8 value). Written on each change.
+    /// Player preferences kept in the file that the host sets in PlayerPrefs.FilePath, so that a later run
+    /// sees what an earlier one wrote. One line per key: base64(UTF-8 key):base64(UTF-8 value). Written on
+    /// each change.
     /// </summary>
     public static class PlayerPrefs
     {
-        public const string EnvironmentVariable = "UNITY_STANDIN_PLAYERPREFS";
-
         private static readonly object s_Lock = new object();
         private static string s_FilePath;
         private static Dictionary<string, string> s_Values;
@@ -27,11 +24,7 @@ namespace UnityEngine
         {
             get
             {
-                if (!string.IsNullOrEmpty(s_FilePath)) return s_FilePath;
-                var fromEnvironment = Environment.GetEnvironmentVariable(EnvironmentVariable);
-                if (!string.IsNullOrEmpty(fromEnvironment)) return fromEnvironment;
-                var folder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-                return Path.Combine(Path.Combine(folder, "UnityEngineStandIn"), "PlayerPrefs.txt");
+                return s_FilePath;
             }
             set
             {
@@ -78,24 +71,6 @@ namespace UnityEngine
             lock (s_Lock)
             {
                 if (Values().Remove(key)) Write();
-            }
-        }
-
-        public static void DeleteAll()
-        {
-            lock (s_Lock)
-            {
-                Values().Clear();
-                Write();
-            }
-        }
-
-        public static void Save()
-        {
-            lock (s_Lock)
-            {
-                Values();
-                Write();
             }
         }
 

@@ -27,11 +27,6 @@ namespace UnityEngine
             s_Assets.Clear();
         }
 
-        public static Object Load(string path)
-        {
-            return Load(path, typeof(Object));
-        }
-
         public static T Load<T>(string path) where T : Object
         {
             return (T)Load(path, typeof(T));
@@ -45,16 +40,6 @@ namespace UnityEngine
                 .Where(x => string.Equals(x.Key, normalized, StringComparison.OrdinalIgnoreCase))
                 .Select(x => AsType(x.Value, systemTypeInstance))
                 .FirstOrDefault(x => !ReferenceEquals(x, null));
-        }
-
-        public static Object[] LoadAll(string path)
-        {
-            return LoadAll(path, typeof(Object));
-        }
-
-        public static T[] LoadAll<T>(string path) where T : Object
-        {
-            return LoadAll(path, typeof(T)).Cast<T>().ToArray();
         }
 
         /// <summary>All assets of the type at the path or in the folder it names and its subfolders.</summary>

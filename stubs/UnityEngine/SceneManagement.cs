@@ -25,8 +25,6 @@ namespace UnityEngine.SceneManagement
 
         public string name => m_Data?.name;
 
-        public int buildIndex => m_Data?.buildIndex ?? -1;
-
         public bool isLoaded => m_Data != null && m_Data.isLoaded;
 
         public int handle => m_Data?.handle ?? 0;
@@ -92,7 +90,7 @@ namespace UnityEngine.SceneManagement
             var info = Find(name);
             if (info == null) throw new ArgumentException($"Scene '{name}' is not registered.");
             Engine.InstallContext(false);
-            return new Scene(Engine.LoadScene(info.name, info.buildIndex, info.build, LoadSceneMode.Single));
+            return new Scene(Engine.LoadScene(info.name, info.build, LoadSceneMode.Single));
         }
 
         internal static void Clear()
@@ -124,19 +122,9 @@ namespace UnityEngine.SceneManagement
             return new Scene(Engine.scenes.FirstOrDefault(x => x.name == name));
         }
 
-        public static AsyncOperation LoadSceneAsync(string sceneName)
-        {
-            return LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        }
-
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             return LoadAsync(Find(sceneName), $"'{sceneName}'", mode);
-        }
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex)
-        {
-            return LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
         }
 
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode)
@@ -152,7 +140,7 @@ namespace UnityEngine.SceneManagement
                 Debug.LogError($"Scene {description} couldn't be loaded because it has not been added to the build settings.");
                 return null;
             }
-            return AsyncOperation.CompleteNextFrame(new AsyncOperation(), () => Engine.LoadScene(info.name, info.buildIndex, info.build, mode));
+            return AsyncOperation.CompleteNextFrame(new AsyncOperation(), () => Engine.LoadScene(info.name, info.build, mode));
         }
 
         /// <summary>Unloads the scene at once, destroying its objects. The last loaded scene can't be unloaded.</summary>
@@ -160,18 +148,6 @@ namespace UnityEngine.SceneManagement
         public static bool UnloadScene(string sceneName)
         {
             return Engine.UnloadScene(GetSceneByName(sceneName).data, false);
-        }
-
-        public static AsyncOperation UnloadSceneAsync(string sceneName)
-        {
-            return UnloadSceneAsync(GetSceneByName(sceneName));
-        }
-
-        public static AsyncOperation UnloadSceneAsync(Scene scene)
-        {
-            if (!scene.isLoaded || Engine.scenes.Count <= 1) return null;
-            var data = scene.data;
-            return AsyncOperation.CompleteNextFrame(new AsyncOperation(), () => Engine.UnloadScene(data, false));
         }
     }
 }

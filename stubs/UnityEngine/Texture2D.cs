@@ -1,7 +1,6 @@
 // Stand-in for Unity's engine (Texture, Texture2D); not the real thing.
 using System;
 using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
 using System.Runtime.InteropServices;
 
@@ -9,7 +8,6 @@ namespace UnityEngine
 {
     public enum TextureFormat
     {
-        RGB24 = 3,
         RGBA32 = 4,
         ARGB32 = 5,
     }
@@ -21,27 +19,16 @@ namespace UnityEngine
         public virtual int height { get; protected set; }
     }
 
-    /// <summary>A texture whose pixels LoadImage decodes from PNG, JPEG or GIF bytes (with System.Drawing).</summary>
+    /// <summary>A texture whose LoadImage decodes PNG, JPEG or GIF bytes (with System.Drawing) and takes their size.</summary>
     public class Texture2D : Texture
     {
         private static readonly object s_DecodeLock = new object();
-
-        // Decoded pixels, ARGB, rows from the top.
-        private int[] m_Pixels;
-
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true)
-        {
-        }
 
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
             this.width = width;
             this.height = height;
-            format = textureFormat;
-            m_Pixels = new int[Math.Max(0, width) * Math.Max(0, height)];
         }
-
-        public TextureFormat format { get; private set; }
 
         /// <summary>Decodes the image and takes its size; false (texture unchanged) when the bytes are not a PNG, JPEG or GIF image.</summary>
         public bool LoadImage(byte[] data)
@@ -53,26 +40,9 @@ namespace UnityEngine
                 {
                     using (var stream = new MemoryStream(data, false))
                     using (var image = Image.FromStream(stream, false, true))
-                    using (var bitmap = new Bitmap(image))
                     {
-                        var rect = new Rectangle(0, 0, bitmap.Width, bitmap.Height);
-                        var bits = bitmap.LockBits(rect, ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
-                        var pixels = new int[bitmap.Width * bitmap.Height];
-                        try
-                        {
-                            for (var y = 0; y < bitmap.Height; y++)
-                            {
-                                Marshal.Copy(IntPtr.Add(bits.Scan0, y * bits.Stride), pixels, y * bitmap.Width, bitmap.Width);
-                            }
-                        }
-                        finally
-                        {
-                            bitmap.UnlockBits(bits);
-                        }
-                        m_Pixels = pixels;
-                        width = bitmap.Width;
-                        height = bitmap.Height;
-                        format = data[0] == 0xFF ? TextureFormat.RGB24 : TextureFormat.ARGB32;
+                        width = image.Width;
+                        height = image.Height;
                         return true;
                     }
                 }

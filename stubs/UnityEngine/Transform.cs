@@ -16,11 +16,7 @@ namespace UnityEngine
         {
         }
 
-        public Transform parent
-        {
-            get { return m_Parent; }
-            set { SetParent(value, true); }
-        }
+        public Transform parent => m_Parent;
 
         public Transform root
         {
@@ -30,11 +26,6 @@ namespace UnityEngine
                 while (!ReferenceEquals(t.m_Parent, null)) t = t.m_Parent;
                 return t;
             }
-        }
-
-        public void SetParent(Transform parent)
-        {
-            SetParent(parent, true);
         }
 
         /// <summary>
@@ -150,13 +141,6 @@ namespace UnityEngine
         public override string ToString()
         {
             return $"({x:F1}, {y:F1})";
-        }
-    }
-
-    public class UnityException : Exception
-    {
-        public UnityException(string message) : base(message)
-        {
         }
     }
 }

@@ -3,30 +3,27 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine
 {
     /// <summary>
-    /// A real HTTP GET started at construction, on a background task. Poll isDone (or yield the object in a
-    /// coroutine). responseHeaders holds "STATUS" (the status line) and the headers in upper case once a
-    /// response came, and is empty after a connection failure; error is null for a 2xx response.
+    /// A real HTTP GET started at construction, on a background task; poll isDone. responseHeaders holds
+    /// "STATUS" (the status line) and the headers in upper case once a response came, and is empty after a
+    /// connection failure; error is null for a 2xx response.
     /// </summary>
-    public class WWW : CustomYieldInstruction, IDisposable
+    public class WWW
     {
         private static int s_InFlight;
 
         private readonly object m_Lock = new object();
         private readonly Dictionary<string, string> m_Headers = new Dictionary<string, string>();
-        private HttpWebRequest m_Request;
         private volatile bool m_Done;
         private long m_Received;
         private long m_Length = -1;
         private byte[] m_Bytes = new byte[0];
         private string m_Error;
-        private bool m_Disposed;
 
         public WWW(string url)
         {
@@ -64,8 +61,6 @@ namespace UnityEngine
             }
         }
 
-        public string text => Encoding.UTF8.GetString(bytes);
-
         public string error
         {
             get
@@ -88,30 +83,12 @@ namespace UnityEngine
             }
         }
 
-        public override bool keepWaiting => !m_Done;
-
-        public void Dispose()
-        {
-            HttpWebRequest request;
-            lock (m_Lock)
-            {
-                m_Disposed = true;
-                request = m_Request;
-            }
-            request?.Abort();
-        }
-
         private void Download()
         {
             try
             {
                 var request = (HttpWebRequest)WebRequest.Create(url);
                 request.Method = "GET";
-                lock (m_Lock)
-                {
-                    if (m_Disposed) throw new WebException("The request was aborted.", WebExceptionStatus.RequestCanceled);
-                    m_Request = request;
-                }
 
                 HttpWebResponse response;
                 try

@@ -21,8 +21,8 @@ namespace WelneLio.Loader
     /// </summary>
     public class StoragedResourceLoader<T> : FilterResourceLoader<T, T>
     {
-        readonly IStorage _storage;
-        readonly IBinarySerializer<T> _serializer;
+        private readonly IStorage _storage;
+        private readonly IBinarySerializer<T> _serializer;
 
         public StoragedResourceLoader(IResourceLoader<T> loader, IStorage storage, IBinarySerializer<T> serializer) : base(loader)
         {
@@ -48,6 +48,9 @@ namespace WelneLio.Loader
                 return result;
 
             var bytes = _serializer.Serialize(result);
+            if (bytes.Length == 0)
+                return result;
+
             using (var stream = _storage.OpenWrite(path))
             {
                 stream.Write(bytes, 0, bytes.Length);
@@ -62,8 +65,8 @@ namespace WelneLio.Loader
     /// </summary>
     public class StoragedPathResourceLoader<T> : FilterResourceLoader<T, string>
     {
-        readonly IStorage _storage;
-        readonly StoragedResourceLoader<T> _storaged;
+        private readonly IStorage _storage;
+        private readonly StoragedResourceLoader<T> _storaged;
 
         public StoragedPathResourceLoader(IResourceLoader<T> loader, IStorage storage, IBinarySerializer<T> serializer) : base(loader)
         {
@@ -84,8 +87,8 @@ namespace WelneLio.Loader
     /// </summary>
     public class StoragedResourceDeleter
     {
-        readonly IResourceInfo _info;
-        readonly IStorage _storage;
+        private readonly IResourceInfo _info;
+        private readonly IStorage _storage;
 
         public StoragedResourceDeleter(IResourceInfo info, IStorage storage)
         {

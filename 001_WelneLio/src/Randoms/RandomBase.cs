@@ -10,25 +10,4 @@ namespace WelneLio.Randoms
         /// </summary>
         public abstract int Next(int maxValue);
     }
-
-    /// <summary>
-    /// Xorshift32: the same seed gives the same numbers on every runtime.
-    /// </summary>
-    public class XorShiftRandom : RandomBase
-    {
-        private uint _state;
-
-        public XorShiftRandom(uint seed)
-        {
-            _state = seed == 0 ? 2463534242u : seed;
-        }
-
-        public override int Next(int maxValue)
-        {
-            _state ^= _state << 13;
-            _state ^= _state >> 17;
-            _state ^= _state << 5;
-            return (int)(_state % (uint)maxValue);
-        }
-    }
 }

@@ -37,7 +37,7 @@ namespace WelneLio.Resource
             return Load(path, () => Inner.LoadAllAsync<T>(path));
         }
 
-        Task<T> Load<T>(string path, Func<Task<T>> load)
+        private Task<T> Load<T>(string path, Func<Task<T>> load)
         {
             var begin = BeginLoad(path);
             if (!begin.IsCompleted)
@@ -48,14 +48,14 @@ namespace WelneLio.Resource
             return task == null ? null : End(path, task);
         }
 
-        async Task<T> LoadAfter<T>(Task begin, string path, Func<Task<T>> load)
+        private async Task<T> LoadAfter<T>(Task begin, string path, Func<Task<T>> load)
         {
             await begin;
             var task = load();
             return task == null ? default(T) : await End(path, task);
         }
 
-        async Task<T> End<T>(string path, Task<T> task)
+        private async Task<T> End<T>(string path, Task<T> task)
         {
             return await EndLoad(path, await task);
         }

@@ -16,7 +16,7 @@ namespace WelneLio.Storage
             BasePath = basePath;
         }
 
-        string GetFullPath(string path) => Path.Combine(BasePath, path);
+        private string GetFullPath(string path) => Path.Combine(BasePath, path);
 
         public IStorage OpenFolder(string path) => new FileStorage(GetFullPath(path));
 

@@ -4,7 +4,7 @@ using GeneratedCommon.Dependency;
 namespace BrateVo.DotRike.Game
 {
     /// <summary>
-    /// The player's save data handed out to be restored elsewhere.
+    /// 復元用に書き出すセーブデータ
     /// </summary>
     public class Backup
     {

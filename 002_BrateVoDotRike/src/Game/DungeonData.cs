@@ -3,7 +3,7 @@ using GeneratedCommon.Definitions;
 namespace BrateVo.DotRike.Game
 {
     /// <summary>
-    /// A dungeon left in the middle: where the player was and what they carried.
+    /// ダンジョン中断データ
     /// </summary>
     public class DungeonInterruptionData
     {
@@ -15,7 +15,7 @@ namespace BrateVo.DotRike.Game
     }
 
     /// <summary>
-    /// Interruption data written by hand for debugging, with the seed to start the floor from.
+    /// デバッグ用の中断データ。階層開始時のシードを指定できる。
     /// </summary>
     public class DebugDungeonInterruptionData : DungeonInterruptionData
     {
@@ -23,7 +23,7 @@ namespace BrateVo.DotRike.Game
     }
 
     /// <summary>
-    /// A dungeon run to replay: its seed and the player's inputs.
+    /// ダンジョンのリプレイデータ。シードとプレイヤーの入力を持つ。
     /// </summary>
     public class DungeonReplayData
     {
@@ -33,7 +33,7 @@ namespace BrateVo.DotRike.Game
     }
 
     /// <summary>
-    /// A replay left in the middle: which replay and how far.
+    /// リプレイ中断データ
     /// </summary>
     public class DungeonReplayInterruptionData
     {
@@ -42,7 +42,7 @@ namespace BrateVo.DotRike.Game
     }
 
     /// <summary>
-    /// How a dungeon run ended, kept until the player is back home.
+    /// ダンジョンの結果データ。帰還するまで保持する。
     /// </summary>
     public class DungeonResultData
     {

@@ -5,7 +5,7 @@ using WelneLio.Storage;
 namespace BrateVo.DotRike.Game
 {
     /// <summary>
-    /// The player's save data, with a backup of the previous save.
+    /// セーブデータの保存先。前回のセーブをバックアップとして残す。
     /// </summary>
     public class SyncResultStorage : SaveDataStorage<SyncResult>
     {
@@ -32,7 +32,7 @@ namespace BrateVo.DotRike.Game
         }
 
         /// <summary>
-        /// Deletes the save and its backup, so that an old backup is never taken for a later save.
+        /// セーブデータとそのバックアップを削除する
         /// </summary>
         public void Clear()
         {

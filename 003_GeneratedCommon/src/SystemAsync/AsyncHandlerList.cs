@@ -15,17 +15,17 @@ namespace SystemAsync {
 	}
 
 	public class AsyncHandlerList<T> : IAsyncEvent<T>, IDisposable {
-		readonly List<Func<object, T, Task>> handlers = new List<Func<object, T, Task>>();
+		readonly List<Func<object, T, Task>> _handlers = new List<Func<object, T, Task>>();
 
 		public IDisposable Subscribe( Func<object, T, Task> handler ) {
-			handlers.Add( handler );
-			return Disposable.Create( () => handlers.Remove( handler ) );
+			_handlers.Add( handler );
+			return Disposable.Create( () => _handlers.Remove( handler ) );
 		}
 
 		public async Task InvokeAsync( object sender, T args ) {
-			foreach( var handler in handlers.ToArray() ) await handler( sender, args );
+			foreach( var handler in _handlers.ToArray() ) await handler( sender, args );
 		}
 
-		public void Dispose() => handlers.Clear();
+		public void Dispose() => _handlers.Clear();
 	}
 }

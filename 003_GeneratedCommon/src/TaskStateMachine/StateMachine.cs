@@ -13,18 +13,18 @@ namespace TaskStateMachine {
 	public class StateMachine {
 		public delegate Task<TransitionKey> TransitionFunc( CancellationToken ct );
 
-		readonly Dictionary<int, TransitionFunc> states = new Dictionary<int, TransitionFunc>();
-		readonly List<int> order = new List<int>();
-		readonly Subject<IEnumerable<int>> stateChanged = new Subject<IEnumerable<int>>();
+		readonly Dictionary<int, TransitionFunc> _states = new Dictionary<int, TransitionFunc>();
+		readonly List<int> _order = new List<int>();
+		readonly Subject<IEnumerable<int>> _stateChanged = new Subject<IEnumerable<int>>();
 
 		/// <summary>
 		/// The stack of states (first the oldest), on each change.
 		/// </summary>
-		public IObservable<IEnumerable<int>> StateChanged => stateChanged;
+		public IObservable<IEnumerable<int>> StateChanged => _stateChanged;
 
 		public void Add( int stateId, TransitionFunc transition ) {
-			states.Add( stateId, transition );
-			order.Add( stateId );
+			_states.Add( stateId, transition );
+			_order.Add( stateId );
 		}
 
 		/// <summary>
@@ -32,11 +32,11 @@ namespace TaskStateMachine {
 		/// back past the first state (result null) or out by a GroupTransition (the result).
 		/// </summary>
 		public async Task<GroupTransition> RunAsync( CancellationToken ct, IEnumerable<int> initialStack, int closeState, SynchronizationContext context ) {
-			var stack = initialStack?.ToList() ?? new List<int> { order.First() };
+			var stack = initialStack?.ToList() ?? new List<int> { _order.First() };
 			while( stack.Count > 0 ) {
 				ct.ThrowIfCancellationRequested();
-				stateChanged.OnNext( stack.ToArray() );
-				var state = states[stack[stack.Count - 1]];
+				_stateChanged.OnNext( stack.ToArray() );
+				var state = _states[stack[stack.Count - 1]];
 				var key = context != null ? await context.PostAsync( () => state( ct ) ) : await state( ct );
 				if( key is GroupTransition group ) return group;
 				if( key == TransitionKey.PageBack ) stack.RemoveAt( stack.Count - 1 );

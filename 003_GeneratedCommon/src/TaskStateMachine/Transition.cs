@@ -42,12 +42,12 @@ namespace TaskStateMachine {
 	/// The ways out of a state, of which the first to give a key wins.
 	/// </summary>
 	public class Transition {
-		readonly List<Func<CancellationToken, Task<TransitionKey>>> items = new List<Func<CancellationToken, Task<TransitionKey>>>();
+		readonly List<Func<CancellationToken, Task<TransitionKey>>> _items = new List<Func<CancellationToken, Task<TransitionKey>>>();
 
 		public static Func<CancellationToken, Task<TransitionKey>> Item( Func<CancellationToken, Task<TransitionKey>> item ) => item;
 
-		public void Add( Func<CancellationToken, Task<TransitionKey>> item ) => items.Add( item );
+		public void Add( Func<CancellationToken, Task<TransitionKey>> item ) => _items.Add( item );
 
-		public Task<TransitionKey> Transit( CancellationToken ct ) => ct.ToCancellationTokenSourceOneWay().First( items.ToArray() );
+		public Task<TransitionKey> Transit( CancellationToken ct ) => ct.ToCancellationTokenSourceOneWay().First( _items.ToArray() );
 	}
 }

@@ -6,11 +6,11 @@ namespace GeneratedCommon.Tasks {
 	/// Tokens by kind, e.g. new CancellationTokenBundle&lt;DialogCloseMode&gt; { [DialogCloseMode.Easing] = ct }; a kind not given is None.
 	/// </summary>
 	public class CancellationTokenBundle<T> {
-		readonly Dictionary<T, CancellationToken> tokens = new Dictionary<T, CancellationToken>();
+		readonly Dictionary<T, CancellationToken> _tokens = new Dictionary<T, CancellationToken>();
 
 		public CancellationToken this[T kind] {
-			get => tokens.TryGetValue( kind, out var ct ) ? ct : CancellationToken.None;
-			set => tokens[kind] = value;
+			get => _tokens.TryGetValue( kind, out var ct ) ? ct : CancellationToken.None;
+			set => _tokens[kind] = value;
 		}
 	}
 }

@@ -7,7 +7,7 @@ namespace WelneLio.Diagnostics
     public static class HierarchyDumper
     {
         /// <summary>
-        /// The names of the loaded scenes and of their objects, one a line, indented by depth.
+        /// 読み込まれているシーンとそのオブジェクトの名前を、階層の深さでインデントして1行ずつ出力する
         /// </summary>
         public static string Dump()
         {
@@ -16,8 +16,14 @@ namespace WelneLio.Diagnostics
             {
                 var scene = SceneManager.GetSceneAt(i);
                 sb.AppendLine(scene.name);
-                if (!scene.isLoaded) continue;
-                foreach (var root in scene.GetRootGameObjects()) Dump(root.transform, 1, sb);
+                if (!scene.isLoaded)
+                {
+                    continue;
+                }
+                foreach (var root in scene.GetRootGameObjects())
+                {
+                    Dump(root.transform, 1, sb);
+                }
             }
             return sb.ToString();
         }
@@ -25,7 +31,10 @@ namespace WelneLio.Diagnostics
         private static void Dump(Transform transform, int depth, StringBuilder sb)
         {
             sb.Append(' ', depth * 2).AppendLine(transform.name);
-            foreach (Transform child in transform) Dump(child, depth + 1, sb);
+            foreach (Transform child in transform)
+            {
+                Dump(child, depth + 1, sb);
+            }
         }
     }
 }

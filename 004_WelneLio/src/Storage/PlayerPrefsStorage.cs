@@ -65,9 +65,9 @@ namespace WelneLio.Storage
             var source = CombineWithBasePath(sourceFileName);
             var dest = CombineWithBasePath(destFileName);
             if (!UnityEngine.PlayerPrefs.HasKey(source))
-                throw new FileNotFoundException("Could not find the key.", source);
+                throw new FileNotFoundException("キーが見つかりません", source);
             if (UnityEngine.PlayerPrefs.HasKey(dest))
-                throw new IOException($"The key already exists: {dest}");
+                throw new IOException("キーが既に存在します: " + dest);
 
             UnityEngine.PlayerPrefs.SetString(dest, UnityEngine.PlayerPrefs.GetString(source));
             UnityEngine.PlayerPrefs.DeleteKey(source);
@@ -78,9 +78,9 @@ namespace WelneLio.Storage
             var source = CombineWithBasePath(sourceFileName);
             var dest = CombineWithBasePath(destFileName);
             if (!UnityEngine.PlayerPrefs.HasKey(source))
-                throw new FileNotFoundException("Could not find the key.", source);
+                throw new FileNotFoundException("キーが見つかりません", source);
             if (!overwrite && UnityEngine.PlayerPrefs.HasKey(dest))
-                throw new IOException($"The key already exists: {dest}");
+                throw new IOException("キーが既に存在します: " + dest);
 
             UnityEngine.PlayerPrefs.SetString(dest, UnityEngine.PlayerPrefs.GetString(source));
         }

@@ -16,7 +16,7 @@ namespace WelneLio.Timeline
     }
 
     /// <summary>
-    /// A value going linearly From To in Duration, stepped once a frame.
+    /// FromからToまでDurationの間に線形に変化する値（1フレームごとに更新）
     /// </summary>
     public class FloatAnimation
     {
@@ -29,7 +29,7 @@ namespace WelneLio.Timeline
         public float Value { get; private set; }
 
         /// <summary>
-        /// Steps Value each frame, calling onUpdate after each step, until it reaches To.
+        /// ValueがToに達するまで毎フレーム更新し、更新のたびにonUpdateを呼ぶ
         /// </summary>
         public async Task StartAsync(Action onUpdate, CancellationToken ct)
         {
@@ -49,7 +49,7 @@ namespace WelneLio.Timeline
     public static class CanvasGroupExtensions
     {
         /// <summary>
-        /// Fades the group's alpha from where it is to `to` in duration seconds.
+        /// alphaを現在の値からtoまでduration秒かけて変化させる
         /// </summary>
         public static Task FadeAsync(this CanvasGroup group, float to, float duration)
         {

@@ -1,7 +1,7 @@
 namespace TaskNavigation.Behaviours
 {
 	/// <summary>
-	/// A page that is loaded anew instead of being reused when it is navigated to again
+	/// 再度遷移した際に再利用せず、新たに読み込み直すページ
 	/// </summary>
 	public interface INonrecyclablePage
 	{

@@ -3,7 +3,7 @@ namespace BrateVo.DotRike.Game.Children
     public class CharacterModel : ChildModelBase
     {
         /// <summary>
-        /// How many items the character carries into a dungeon.
+        /// ダンジョンに持ち込めるバックパックの容量
         /// </summary>
         public int GetBaggageCapacity(int characterMasterId)
         {

@@ -9,9 +9,8 @@ namespace BrateVo.DotRike.Game.Children
     public class DungeonModel : ChildModelBase
     {
         /// <summary>
-        /// Brings the dungeon records of an older save up to the current version: saves before version 1
-        /// kept one record per run, now one per dungeon with its deepest floor.
-        /// Returns whether anything changed.
+        /// セーブデータのバージョンが古い場合、ダンジョン記録をダンジョンごとの最高到達階層にまとめてバージョンを更新する。
+        /// 更新した場合は true を返す。
         /// </summary>
         internal bool UpdateDungeonRecords(SyncRepository repository, int currentSaveDataVersion)
         {

@@ -6,7 +6,7 @@ using WelneLio.Inventories;
 namespace BrateVo.DotRike.Game.Children
 {
     /// <summary>
-    /// Expeditions open once a dungeon has been reached down to the unlocking floor; each costs a ticket.
+    /// 遠征。いずれかのダンジョンで解放階層まで到達すると解放される。
     /// </summary>
     public class ExpeditionModel : ChildModelBase
     {

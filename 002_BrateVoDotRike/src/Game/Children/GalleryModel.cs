@@ -7,12 +7,12 @@ using WelneLio.Inventories;
 namespace BrateVo.DotRike.Game.Children
 {
     /// <summary>
-    /// The gallery lists every item master the player has ever held.
+    /// ギャラリー。一度でも入手したアイテムを登録する。
     /// </summary>
     public class GalleryModel : ChildModelBase
     {
         /// <summary>
-        /// The item masters among these that the gallery does not have yet.
+        /// 指定したアイテムマスターのうち、ギャラリーに未登録のものを返す
         /// </summary>
         public Id[] CreateGalleryAchievementItems(IEnumerable<int> itemMasterIds)
         {

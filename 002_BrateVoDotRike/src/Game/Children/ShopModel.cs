@@ -3,7 +3,7 @@ namespace BrateVo.DotRike.Game.Children
     public class ShopModel : ChildModelBase
     {
         /// <summary>
-        /// The character's baggage capacity, which limits what is bought into the baggage.
+        /// キャラクターのバックパック容量。バックパックへ購入できる上限になる。
         /// </summary>
         public int GetBaggageCapacity(int characterMasterId)
         {

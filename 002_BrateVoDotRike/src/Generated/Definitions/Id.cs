@@ -4,7 +4,7 @@ using WelneLio.Inventories;
 namespace GeneratedCommon.Definitions
 {
     /// <summary>
-    /// An id held in an inventory, such as an equipped item's id or a bought product's master id.
+    /// インベントリで保持する ID。装備品の ID や購入済みのマスター ID など。
     /// </summary>
     public sealed class Id : IIdentifiable, ITypeAlias<int>
     {

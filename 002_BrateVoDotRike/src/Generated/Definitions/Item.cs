@@ -5,7 +5,7 @@ using WelneLio.Inventories;
 namespace GeneratedCommon.Definitions
 {
     /// <summary>
-    /// An item the player holds. Value is the count of a stack (arrows) or the item's own number.
+    /// 所持アイテム。Value は矢なら本数、それ以外はアイテム固有の数値。
     /// </summary>
     public class Item : IIdentifiable
     {
@@ -36,7 +36,7 @@ namespace GeneratedCommon.Definitions
     }
 
     /// <summary>
-    /// The headgear a character wears; one per character.
+    /// キャラクターの頭装備。キャラクターごとに1つ。
     /// </summary>
     public class EquippedHeadgear : IIdentifiable
     {
@@ -61,7 +61,7 @@ namespace GeneratedCommon.Definitions
     }
 
     /// <summary>
-    /// An item master and an amount given as a reward: gold, tickets and medals by value, other items as one item of that value.
+    /// 報酬アイテム。ゴールド・チケット・メダルは Value が量、それ以外は Value を値に持つアイテム1つ。
     /// </summary>
     public class RewardItem
     {
@@ -84,7 +84,7 @@ namespace GeneratedCommon.Definitions
     }
 
     /// <summary>
-    /// The deepest floor reached in a dungeon.
+    /// ダンジョンの最高到達階層
     /// </summary>
     public class DungeonRecord : IIdentifiable
     {

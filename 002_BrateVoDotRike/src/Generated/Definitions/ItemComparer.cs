@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace GeneratedCommon.Definitions
 {
     /// <summary>
-    /// Sort order of items: equipped first, then the masters' Order, the master, the larger value, the older item.
+    /// アイテムの並び順。装備中、マスターの Order、ItemMasterId、Value の大きい順、Id の小さい順。
     /// </summary>
     public class ItemComparer : IComparer<Item>
     {
@@ -21,10 +21,22 @@ namespace GeneratedCommon.Definitions
         public int Compare(Item x, Item y)
         {
             var c = _equippedItemIds.Contains(y.Id).CompareTo(_equippedItemIds.Contains(x.Id));
-            if (c == 0) c = x.ItemMaster.Order.CompareTo(y.ItemMaster.Order);
-            if (c == 0) c = x.ItemMasterId.CompareTo(y.ItemMasterId);
-            if (c == 0) c = y.Value.CompareTo(x.Value);
-            if (c == 0) c = x.Id.CompareTo(y.Id);
+            if (c == 0)
+            {
+                c = x.ItemMaster.Order.CompareTo(y.ItemMaster.Order);
+            }
+            if (c == 0)
+            {
+                c = x.ItemMasterId.CompareTo(y.ItemMasterId);
+            }
+            if (c == 0)
+            {
+                c = y.Value.CompareTo(x.Value);
+            }
+            if (c == 0)
+            {
+                c = x.Id.CompareTo(y.Id);
+            }
             return c;
         }
     }

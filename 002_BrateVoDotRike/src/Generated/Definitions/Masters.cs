@@ -21,7 +21,7 @@ namespace GeneratedCommon.Definitions
     public static class ItemCategoryTypeExtensions
     {
         /// <summary>
-        /// Whether an item of the category is equipped from the baggage (headgear is worn per character instead).
+        /// バックパックから装備するカテゴリかどうか。頭装備はキャラクターごとに装備するので含まない。
         /// </summary>
         public static bool CanEquip(this ItemCategoryType type)
         {
@@ -47,7 +47,7 @@ namespace GeneratedCommon.Definitions
         public int SellingPrice { get; set; }
 
         /// <summary>
-        /// Arrows sell per arrow of the stack; other items at their price.
+        /// 売値。矢は本数分、それ以外は1つ分。
         /// </summary>
         public int GetSellingPrice(int value)
         {

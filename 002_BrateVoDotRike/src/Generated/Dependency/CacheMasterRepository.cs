@@ -12,8 +12,7 @@ using WelneLio.Storage;
 namespace GeneratedCommon.Dependency
 {
     /// <summary>
-    /// Masters from the server, kept in a storage folder per master version: only those missing from the
-    /// current version's folder are requested, and the folders of other versions are deleted.
+    /// サーバーのマスターをバージョンごとのフォルダにキャッシュし、無いものだけ取得する
     /// </summary>
     public class CacheMasterRepository : MasterRepository
     {
@@ -30,13 +29,8 @@ namespace GeneratedCommon.Dependency
             _createOption = createOption;
         }
 
-        public async Task LoadAllAsync(MasterVersion version, CancellationToken ct = default(CancellationToken))
+        public async Task LoadAllAsync(MasterVersion version)
         {
-            foreach (var old in _storage.GetFolders().Where(x => x != version.Version).ToArray())
-            {
-                _storage.OpenFolder(old).Delete();
-            }
-
             var cache = _storage.OpenFolder(version.Version);
             var texts = new Dictionary<string, string>();
             foreach (var name in MasterNames.Where(cache.Exists))
@@ -50,12 +44,12 @@ namespace GeneratedCommon.Dependency
             var missing = MasterNames.Where(x => !texts.ContainsKey(x)).ToArray();
             if (missing.Length > 0)
             {
-                var response = await _api.GetMastersAsync(_createOption(missing), ct);
+                var response = await _api.GetMastersAsync(_createOption(missing), CancellationToken.None);
                 foreach (var name in missing)
                 {
                     if (response.Masters == null || !response.Masters.TryGetValue(name, out var text))
                     {
-                        throw new InvalidDataException("The server sent no " + name + ".");
+                        throw new InvalidDataException("マスターが返されませんでした: " + name);
                     }
                     texts[name] = text;
                 }

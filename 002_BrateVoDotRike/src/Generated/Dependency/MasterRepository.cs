@@ -10,7 +10,7 @@ using WelneLio.Resource;
 namespace GeneratedCommon.Dependency
 {
     /// <summary>
-    /// The game's masters, each read from the JSON text of its name, linked to one another by id.
+    /// マスターデータ。各マスターを JSON から読み込み、ID で関連付ける。
     /// </summary>
     public class MasterRepository
     {
@@ -69,7 +69,7 @@ namespace GeneratedCommon.Dependency
         }
 
         /// <summary>
-        /// Reads each master as text from "Masters/{name}" of the provider.
+        /// リソースプロバイダーの "Masters/{name}" から各マスターを読み込む
         /// </summary>
         public static async Task<MasterRepository> LoadAsync(IResourceProvider rp, ISerializerFactory serializer, CancellationToken ct)
         {

@@ -9,7 +9,7 @@ using WelneLio.Inventories;
 namespace GeneratedCommon.Dependency
 {
     /// <summary>
-    /// The player's inventories and values; each change is a SyncDifferenceItem naming its member.
+    /// プレイヤーのインベントリと値。変更はメンバー名を持つ SyncDifferenceItem で行う。
     /// </summary>
     public class SyncRepository
     {
@@ -66,7 +66,7 @@ namespace GeneratedCommon.Dependency
         public INotifyItemChangedInventory<DungeonRecord> DungeonRecords => _dungeonRecords;
 
         /// <summary>
-        /// Applies each change, in order, to the member of its name.
+        /// 各変更を順に、名前が一致するメンバーへ適用する
         /// </summary>
         public void ChangeImmediate(IEnumerable<SyncDifferenceItem> items)
         {

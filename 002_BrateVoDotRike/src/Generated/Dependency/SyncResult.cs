@@ -5,7 +5,7 @@ using OcRx;
 namespace GeneratedCommon.Dependency
 {
     /// <summary>
-    /// The player's save data as stored.
+    /// 保存用のセーブデータ
     /// </summary>
     public class SyncResult
     {
@@ -24,7 +24,7 @@ namespace GeneratedCommon.Dependency
         public DungeonRecord[] DungeonRecords { get; set; }
 
         /// <summary>
-        /// Links the items and headgears to their masters.
+        /// アイテムと頭装備をマスターに紐付ける
         /// </summary>
         public void SetRepository(MasterRepository masters)
         {

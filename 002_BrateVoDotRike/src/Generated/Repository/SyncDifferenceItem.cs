@@ -3,7 +3,7 @@ using WelneLio.Inventories;
 namespace GeneratedCommon.Repository
 {
     /// <summary>
-    /// One change to the member of SyncRepository that has this name.
+    /// SyncRepository の Name のメンバーへの変更1件
     /// </summary>
     public class SyncDifferenceItem
     {

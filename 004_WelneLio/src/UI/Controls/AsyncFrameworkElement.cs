@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 namespace WelneLio.UI.Controls
 {
     /// <summary>
-    /// A script that shows a data context: setting one runs OnDataContextChanged and OnDataContextChangedAsync.
+    /// DataContextを表示するスクリプトの基底クラス（設定時にOnDataContextChanged/OnDataContextChangedAsyncを呼ぶ）
     /// </summary>
     public abstract class AsyncFrameworkElement : FrameworkElement
     {
@@ -14,7 +14,7 @@ namespace WelneLio.UI.Controls
         public object DataContext { get; private set; }
 
         /// <summary>
-        /// Disposed when the data context is replaced or cleared, or the object destroyed.
+        /// DataContextの差し替え・クリア時、またはオブジェクト破棄時にDisposeされる
         /// </summary>
         protected CompositeDisposable DataContextDisposables { get; private set; } = new CompositeDisposable();
 
@@ -29,7 +29,7 @@ namespace WelneLio.UI.Controls
 
         protected virtual void OnDataContextChanged() { }
 
-        /// <param name="ct">cancelled when the data context is replaced or cleared, or the object destroyed</param>
+        /// <param name="ct">DataContextの差し替え・クリア時、またはオブジェクト破棄時にキャンセルされる</param>
         protected virtual Task OnDataContextChangedAsync(CancellationToken ct) => Task.CompletedTask;
 
         internal void ClearDataContext()

@@ -7,7 +7,7 @@ using UnityEngine.EventSystems;
 namespace WelneLio.UI.Controls
 {
     /// <summary>
-    /// A clickable view (a button).
+    /// クリック可能なビュー（ボタン）
     /// </summary>
     public class CommonView : MonoBehaviour, IPointerClickHandler
     {

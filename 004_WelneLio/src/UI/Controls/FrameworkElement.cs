@@ -8,7 +8,7 @@ using UnityEngine;
 namespace WelneLio.UI.Controls
 {
     /// <summary>
-    /// Base of the framework's scripts: Awake, Start and OnDestroy as overridable steps, a data bag, the main thread.
+    /// フレームワークのスクリプトの基底クラス（Awake/Start/OnDestroyの処理、データバッグ、メインスレッドのSynchronizationContextを持つ）
     /// </summary>
     public abstract class FrameworkElement : MonoBehaviour, IComposite
     {
@@ -18,7 +18,7 @@ namespace WelneLio.UI.Controls
         public IDictionary<Type, object> DataBag { get; } = new Dictionary<Type, object>();
 
         /// <summary>
-        /// Completes when StartAsync has ended.
+        /// StartAsyncが終了したら完了する
         /// </summary>
         public Task InitializedTask => _initialized.Task;
 

@@ -4,12 +4,12 @@ using System.Threading;
 namespace WelneLio.UI.Controls
 {
     /// <summary>
-    /// The root script of a scene: it runs on the SynchronizationContext of its UnitySynchronizationContextUpdaterBehaviour.
+    /// シーンのルートとなるスクリプト（UnitySynchronizationContextUpdaterBehaviourのSynchronizationContext上で動作する）
     /// </summary>
     public abstract class FrameworkRootElement : FrameworkElement
     {
         /// <summary>
-        /// Disposed when the object is destroyed.
+        /// オブジェクト破棄時にDisposeされる
         /// </summary>
         protected CompositeDisposable Disposables { get; } = new CompositeDisposable();
 

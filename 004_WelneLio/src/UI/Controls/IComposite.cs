@@ -5,7 +5,7 @@ using UnityEngine;
 namespace WelneLio.UI.Controls
 {
     /// <summary>
-    /// A part of the hierarchy with a bag of values by type, which its descendants see.
+    /// 型ごとの値を持つデータバッグを持つ階層の要素（子孫から参照される）
     /// </summary>
     public interface IComposite
     {
@@ -17,7 +17,7 @@ namespace WelneLio.UI.Controls
     public static class CompositeExtensions
     {
         /// <summary>
-        /// The value of the type in the bag of x or of the nearest composite above it; default when none has one.
+        /// xまたはその親方向で最も近いICompositeのデータバッグから型Tの値を取得する。見つからない場合はdefault
         /// </summary>
         public static T GetDataBagValue<T>(this IComposite x)
         {
@@ -25,7 +25,10 @@ namespace WelneLio.UI.Controls
             {
                 foreach (var composite in t.gameObject.GetComponents<IComposite>())
                 {
-                    if (composite.DataBag.TryGetValue(typeof(T), out var value)) return (T)value;
+                    if (composite.DataBag.TryGetValue(typeof(T), out var value))
+                    {
+                        return (T)value;
+                    }
                 }
             }
             return default(T);
@@ -34,11 +37,14 @@ namespace WelneLio.UI.Controls
         public static void SetDataBagValue<T>(this IComposite x, T value) => x.DataBag[typeof(T)] = value;
 
         /// <summary>
-        /// Clears the data context of every AsyncFrameworkElement of the object and its descendants.
+        /// オブジェクトとその子孫のすべてのAsyncFrameworkElementのDataContextをクリアする
         /// </summary>
         public static void ClearDataContextRecursive(this GameObject gameObject)
         {
-            foreach (var element in gameObject.GetComponentsInChildren<AsyncFrameworkElement>(true)) element.ClearDataContext();
+            foreach (var element in gameObject.GetComponentsInChildren<AsyncFrameworkElement>(true))
+            {
+                element.ClearDataContext();
+            }
         }
     }
 }

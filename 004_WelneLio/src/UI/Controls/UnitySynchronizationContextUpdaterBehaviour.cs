@@ -5,7 +5,7 @@ using UnityEngine;
 namespace WelneLio.UI.Controls
 {
     /// <summary>
-    /// Keeps a SynchronizationContext whose posted callbacks run on the main thread in this behaviour's Update.
+    /// PostされたコールバックをこのビヘイビアのUpdateでメインスレッド上で実行するSynchronizationContextを保持する
     /// </summary>
     public class UnitySynchronizationContextUpdaterBehaviour : MonoBehaviour
     {
@@ -23,14 +23,17 @@ namespace WelneLio.UI.Controls
 
             public override SynchronizationContext CreateCopy() => this;
 
-            // Runs what was posted before this call, with this context current; what they post waits for the next frame.
+            // 呼び出し時点までにPostされたものをこのコンテキスト上で実行する。実行中にPostされたものは次のフレームで実行
             internal void Update()
             {
                 var previous = Current;
                 SetSynchronizationContext(this);
                 try
                 {
-                    for (var count = _queue.Count; count > 0 && _queue.TryDequeue(out var item); count--) item.Item1(item.Item2);
+                    for (var count = _queue.Count; count > 0 && _queue.TryDequeue(out var item); count--)
+                    {
+                        item.Item1(item.Item2);
+                    }
                 }
                 finally
                 {
