@@ -144,7 +144,6 @@ namespace UnityEngine.SceneManagement
         }
 
         /// <summary>Unloads the scene at once, destroying its objects. The last loaded scene can't be unloaded.</summary>
-        [Obsolete("Use SceneManager.UnloadSceneAsync.")]
         public static bool UnloadScene(string sceneName)
         {
             return Engine.UnloadScene(GetSceneByName(sceneName).data, false);
