@@ -24,8 +24,6 @@ namespace UnityEngine
             set { m_Name = value ?? ""; }
         }
 
-        internal bool IsAlive => !m_Destroyed;
-
         private static bool IsNull(Object o)
         {
             return ReferenceEquals(o, null) || o.m_Destroyed;
