@@ -46,9 +46,9 @@ namespace Tests
             var aes = new AesCryptography(Key);
             var encrypted = aes.Encrypt("こんにちは save");
             Assert.NotEqual("こんにちは save", encrypted);
-            Assert.Equal("こんにちは save", aes.Decrypt(encrypted).TrimEnd('\0'));
+            Assert.Equal("こんにちは save", aes.Decrypt(encrypted));
             var bytes = aes.Decrypt(aes.Encrypt(new byte[] { 1, 2, 3 }));
-            Assert.Equal(new byte[] { 1, 2, 3 }, bytes.Take(3));
+            Assert.Equal(new byte[] { 1, 2, 3 }, bytes);
             Assert.NotEqual(bytes.Take(3), new AesCryptography(OtherKey).Decrypt(aes.Encrypt(new byte[] { 1, 2, 3 })).Take(3));
         }
 
@@ -190,6 +190,9 @@ namespace Tests
             items.AddGold(999999998);
             items.AddGold(5);
             Assert.Equal(999999999, items.Gold.Item);
+            Assert.Equal(0, items.Medal.Item); // gold raises no medals
+            items.AddMedal(99998);
+            items.AddMedal(5);
             Assert.Equal(99999, items.Medal.Item);
             items.AddGold(-2000000000);
             Assert.Equal(0, items.Gold.Item);
@@ -264,6 +267,8 @@ namespace Tests
             Assert.True(game.ItemModel.TryGetCharacterMaster(7, out var character) && character.Id == 1);
             Run(game, "headgear:none");
             Assert.Null(game.ItemModel.GetEquippedHeadgear(1));
+            game.Masters.GetCharacter(1).HeadgearItemIds = null; // a character without headgear
+            Assert.False(game.ItemModel.TryGetCharacterMaster(7, out _));
         }
 
         [Fact]
@@ -278,11 +283,11 @@ namespace Tests
 
         // D5
         [Fact]
-        public void ShuffleSwapsEachPlaceWithThePickedIndex()
+        public void ShuffleSwapsEachPlaceWithAPickFromTheRest()
         {
-            var random = new ScriptedRandom(3, 0, 0, 1);
-            Assert.Equal(new[] { 2, 0, 1, 3 }, new[] { 0, 1, 2, 3 }.InplaceShuffle(random));
-            Assert.Equal(new[] { 4, 4, 4, 4 }, random.MaxValues);
+            var random = new ScriptedRandom(3, 1, 0, 0);
+            Assert.Equal(new[] { 3, 2, 1, 0 }, new[] { 0, 1, 2, 3 }.InplaceShuffle(random));
+            Assert.Equal(new[] { 4, 3, 2, 1 }, random.MaxValues);
         }
 
         class ScriptedRandom : RandomBase

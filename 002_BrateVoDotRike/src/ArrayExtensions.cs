@@ -11,7 +11,7 @@ namespace BrateVo.DotRike
         {
             for (var i = 0; i < ary.Length; i++)
             {
-                var index = random.Next(ary.Length);
+                var index = i + random.Next(ary.Length - i);
                 var tmp = ary[i];
                 ary[i] = ary[index];
                 ary[index] = tmp;

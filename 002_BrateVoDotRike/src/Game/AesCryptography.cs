@@ -116,7 +116,11 @@ namespace BrateVo.DotRike.Game
             //復号化したものを変数に入れてreturnするよ
             var stream = new MemoryStream(encrypted);
             var cs = new CryptoStream(stream, decryptor, CryptoStreamMode.Read);
-            cs.Read(decrypted, 0, decrypted.Length);
+            var length = cs.Read(decrypted, 0, decrypted.Length);
+
+            //末尾のゼロパディングを取り除くよ
+            while (length > 0 && decrypted[length - 1] == 0) length--;
+            Array.Resize(ref decrypted, length);
 
             return decrypted;
         }

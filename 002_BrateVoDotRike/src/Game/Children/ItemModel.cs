@@ -208,7 +208,7 @@ namespace BrateVo.DotRike.Game.Children
             characterMaster = null;
             foreach (var master in Masters.Characters)
             {
-                if (master.HeadgearItemIds.Contains(itemMasterId))
+                if (master.HeadgearItemIds != null && master.HeadgearItemIds.Contains(itemMasterId))
                 {
                     characterMaster = master;
                     return true;
@@ -402,8 +402,6 @@ namespace BrateVo.DotRike.Game.Children
 
         public void AddGold(int addGold)
         {
-            AddMedal(addGold);
-
             var after = Math.Max(0, Math.Min(Repository.Gold.Item + addGold, MaximumGoldValue));
             Repository.ChangeImmediate(
                 new[]
