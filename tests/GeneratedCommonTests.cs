@@ -120,14 +120,23 @@ namespace Tests
         {
             var c = new RangeObservableCollection<int>();
             var actions = new List<NotifyCollectionChangedAction>();
-            c.CollectionChanged += (s, e) => actions.Add(e.Action);
+            var mirror = new List<int>(); // an index-tracking listener
+            c.CollectionChanged += (s, e) =>
+            {
+                actions.Add(e.Action);
+                if (e.Action == NotifyCollectionChangedAction.Reset) mirror = c.ToList();
+                else if (e.OldItems != null) mirror.RemoveRange(e.OldStartingIndex, e.OldItems.Count);
+                else mirror.AddRange(e.NewItems.Cast<int>());
+            };
             c.AddRange(new[] { 1, 2, 3, 4 });
             c.RemoveIf(x => x % 2 == 0);
             Assert.Equal(new[] { 1, 3 }, c);
+            Assert.Equal(c, mirror);
             c.Reset(new[] { 7, 8 });
             c.RemoveAll();
             Assert.Empty(c);
-            Assert.Equal(new[] { NotifyCollectionChangedAction.Add, NotifyCollectionChangedAction.Remove, NotifyCollectionChangedAction.Reset, NotifyCollectionChangedAction.Remove }, actions.ToArray());
+            Assert.Empty(mirror);
+            Assert.Equal(new[] { NotifyCollectionChangedAction.Add, NotifyCollectionChangedAction.Reset, NotifyCollectionChangedAction.Reset, NotifyCollectionChangedAction.Remove }, actions.ToArray());
             Assert.Throws<ArgumentNullException>(() => c.AddRange(null));
         }
 

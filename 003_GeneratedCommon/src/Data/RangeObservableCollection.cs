@@ -65,12 +65,13 @@ namespace GeneratedCommon.Data {
 				Remove( item );
 			}
 			_suppressNotification = false;
-			OnCollectionChanged( new NotifyCollectionChangedEventArgs( NotifyCollectionChangedAction.Remove, items ) );
+			// The removed items may lie apart, so no one index describes them: listeners get a Reset.
+			OnCollectionChanged( new NotifyCollectionChangedEventArgs( NotifyCollectionChangedAction.Reset ) );
 		}
 
 		public void RemoveAll() {
 			// The args are built before Clear, because Items is empty afterwards.
-			var arg = new NotifyCollectionChangedEventArgs( NotifyCollectionChangedAction.Remove, Items?.ToArray() );
+			var arg = new NotifyCollectionChangedEventArgs( NotifyCollectionChangedAction.Remove, Items?.ToArray(), 0 );
 			_suppressNotification = true;
 			Clear();
 			_suppressNotification = false;
