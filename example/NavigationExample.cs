@@ -160,6 +160,7 @@ namespace Example
             Resources.Register("Pages/APage", EngineHost.CreatePrefab("APage", root =>
             {
                 var page = root.AddComponent<APage>();
+                root.AddComponent<Canvas>();
                 EngineHost.SetSerializedField(page, "_next", Button(root, "Next", "B"));
                 EngineHost.SetSerializedField(page, "_close", Button(root, "Close", "close"));
             }));

@@ -48,6 +48,7 @@ namespace Tests
         {
             var main = Open("Main");
             var a = Loaded<APage>();
+            Assert.Same(main.GetComponent<Camera>(), a.GetComponent<Canvas>().worldCamera); // A came from its prefab
             _log.Clear();
             Click(a, "Next");
             var b = Loaded<BPage>();
@@ -198,6 +199,39 @@ namespace Tests
             Assert.False(fixedDialog.IsCompleted);
             Click(dialog, "CloseButton");
             Await(fixedDialog);
+        }
+
+        class BrokenViewModel { }
+
+        class BrokenDialog : ResultDialogBase<string>
+        {
+            public override bool HasFadeIn => false;
+
+            protected override async Task OnDataContextChangedAsync(CancellationToken ct)
+            {
+                await base.OnDataContextChangedAsync(ct);
+                throw new InvalidOperationException("broken");
+            }
+        }
+
+        [Fact]
+        public void DialogWithoutFadeInWhoseDataContextFailsFailsItsShowAndIsNotLoaded()
+        {
+            Open("Main");
+            Click(Loaded<APage>(), "Next");
+            var group = Loaded<BPage>().Dialogs;
+            Resources.Register("Dialogs/BrokenDialog", EngineHost.CreatePrefab("BrokenDialog", root =>
+            {
+                root.AddComponent<RectTransform>();
+                root.AddComponent<CanvasGroup>();
+                root.AddComponent<BrokenDialog>();
+            }));
+            var loaded = false;
+            group.DialogLoaded.Subscribe(_ => loaded = true);
+            var task = group.ShowAsync<string>(new BrokenViewModel());
+            Until(() => task.IsCompleted);
+            Assert.Equal("broken", task.Exception.InnerException.Message);
+            Assert.False(loaded);
         }
 
         [Fact]

@@ -84,6 +84,7 @@ namespace TaskNavigation.Behaviours
 				if (instace != null)
 				{
 					instace.name = PageObjectName;
+					AttacheWorldCamera(instace);
 					return instace.GetComponentInChildren<T>(true);
 				}
 			}

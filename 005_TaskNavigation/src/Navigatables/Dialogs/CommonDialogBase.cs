@@ -55,7 +55,7 @@ namespace TaskNavigation.Navigatables.Dialogs
                 this.CloseButton.gameObject.SetActive(true);
                 if (closeText != null) closeText.text = this.FormatButtonText(this.CloseButtonText);
 
-                this.CloseButton.Click.Subscribe(_ => this.Close());
+                this.DataContextDisposables.Add(this.CloseButton.Click.Subscribe(_ => this.Close()));
             }
             else if (data.Mode == CommonDialogMode.Ok)
             {
@@ -65,7 +65,7 @@ namespace TaskNavigation.Navigatables.Dialogs
                     closeText.text = this.FormatButtonText(data.GetLabel(0) ?? this.CloseButtonText);
                 }
 
-                this.CloseButton.Click.Subscribe(_ => this.Close());
+                this.DataContextDisposables.Add(this.CloseButton.Click.Subscribe(_ => this.Close()));
             }
             else
             {
@@ -73,10 +73,10 @@ namespace TaskNavigation.Navigatables.Dialogs
                 this.NegativeButton.gameObject.SetActive(true);
                 negativeText.text = this.FormatButtonText(data.GetLabel(0) ?? this.NegativeButtonText);
 
-                this.NegativeButton.Click.Subscribe(_ => this.Close(false));
+                this.DataContextDisposables.Add(this.NegativeButton.Click.Subscribe(_ => this.Close(false)));
                 this.PositiveButton.gameObject.SetActive(true);
                 positiveText.text = this.FormatButtonText(data.GetLabel(1) ?? this.PositiveButtonText);
-                this.PositiveButton.Click.Subscribe(_ => this.Close(true));
+                this.DataContextDisposables.Add(this.PositiveButton.Click.Subscribe(_ => this.Close(true)));
             }
 
             if (data != null)

@@ -163,7 +163,7 @@ namespace TaskNavigation.Navigatables.Dialogs
                 else
                 {
                     this._dataContextChanging.OnNext(null); // fireInBackgroundっぽく。
-                    await Task.WhenAny(
+                    await await Task.WhenAny(
                         this.Closed.ToFirstTask(ct, isExceptionCanceled: false),
                         Task.WhenAll(
                             this.FadeBackgroundAsync(fadeIn: true),
