@@ -224,6 +224,11 @@ namespace Tests
             }
             Assert.Equal("AQID", PlayerPrefs.GetString("save_slot_data"));
             var folder = storage.OpenFolder("slot");
+            using (var w = folder.OpenWrite("unflushed"))
+                w.Write(new byte[] { 4 }, 0, 1);
+            Assert.Equal("BA==", PlayerPrefs.GetString("save_slot_unflushed"));
+            using (folder.OpenRead("missing")) { }
+            Assert.False(folder.Exists("missing"));
             Assert.True(folder.Exists("data"));
             folder.Copy("data", "copy", false);
             Assert.Throws<IOException>(() => folder.Copy("data", "copy", false));

@@ -128,7 +128,8 @@ namespace WelneLio.Audio
         public virtual void Stop()
         {
             IsStopping = true;
-            // Only channels still playing get Stop; finished or pending ones are left alone.
+            // Only channels still playing get Stop; a scheduled one counts as playing while it
+            // waits, so the pending next track is stopped too.
             foreach (var channel in _audioChannels)
             {
                 if (channel.IsPlaying)

@@ -8,6 +8,7 @@ namespace WelneLio.Storage
     {
         private string Key { get; }
         private MemoryStream Stream { get; set; }
+        private bool IsDirty { get; set; }
 
         public PlayerPrefsStream(string key)
         {
@@ -36,10 +37,12 @@ namespace WelneLio.Storage
             try
             {
                 PlayerPrefs.SetString(Key, data);
+                IsDirty = false;
             }
             catch (Exception e)
             {
                 Debug.Log(e.ToString());
+                throw;
             }
         }
 
@@ -74,11 +77,23 @@ namespace WelneLio.Storage
         public override void SetLength(long value)
         {
             Stream.SetLength(value);
+            IsDirty = true;
         }
 
         public override void Write(byte[] buffer, int offset, int count)
         {
             Stream.Write(buffer, offset, count);
+            IsDirty = true;
+        }
+
+        // Flushされずに閉じられた書き込みもここで保存する
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && IsDirty)
+            {
+                Save();
+            }
+            base.Dispose(disposing);
         }
     }
 }

@@ -37,10 +37,16 @@ namespace WelneLio.Loader.Unity
 
             var texture = new Texture2D(0, 0, TextureFormat.ARGB32, false);
             if (!texture.LoadImage(result))
+            {
+                UnityEngine.Object.Destroy(texture);
                 return null;
+            }
 
             if (texture.width <= 8 && texture.height <= 8)
+            {
+                UnityEngine.Object.Destroy(texture);
                 return null;
+            }
 
             return texture;
         }

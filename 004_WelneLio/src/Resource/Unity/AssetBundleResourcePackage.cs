@@ -55,7 +55,7 @@ namespace WelneLio.Resource.Unity
             var result = await (Task<object>)_loader.LoadAsync();
 
 
-            var assetBundle = (AssetBundle)result;
+            var assetBundle = result as AssetBundle;
             if (assetBundle == null)
                 return null;
 
