@@ -39,7 +39,6 @@ namespace Tests
 
         static int[] Ids(IInventory<Item> inventory) => inventory.Items.Select(x => x.Id).ToArray();
 
-        // D1
         [Fact]
         public void AesEncryptsStringsAndBytesWithTheCallersKey()
         {
@@ -52,7 +51,6 @@ namespace Tests
             Assert.NotEqual(bytes.Take(3), new AesCryptography(OtherKey).Decrypt(aes.Encrypt(new byte[] { 1, 2, 3 })).Take(3));
         }
 
-        // D2
         [Fact]
         public void DungeonStoragesSaveReadAndDelete()
         {
@@ -106,7 +104,6 @@ namespace Tests
             Assert.False(other.Exists());
         }
 
-        // D3
         [Fact]
         public async System.Threading.Tasks.Task GameModelLoadsMastersAndSavesReloadsAndDeletesTheSave()
         {
@@ -170,7 +167,6 @@ namespace Tests
             }
         }
 
-        // D4
         [Fact]
         public void ItemOperationsAsTheExampleRunsThem()
         {
@@ -281,7 +277,6 @@ namespace Tests
             Assert.Equal(2, game.ItemModel.EquippedWeapon.Id);
         }
 
-        // D5
         [Fact]
         public void ShuffleSwapsEachPlaceWithAPickFromTheRest()
         {
@@ -307,7 +302,6 @@ namespace Tests
             }
         }
 
-        // D6
         [Fact]
         public void GetItemByAliasedFindsTheAliasOfTheValue()
         {

@@ -55,7 +55,6 @@ namespace Tests
 
         static Exception Fails(Task task) => Assert.ThrowsAny<Exception>(() => ResourcesExample.Wait(task));
 
-        // W2
         [Fact]
         public void InputHandlersRaiseOnUpdateWhenInputHappenedAndAccepted()
         {
@@ -86,7 +85,6 @@ namespace Tests
             Assert.True(key.IsDisposed);
         }
 
-        // W3
         [Fact]
         public void LoadersDownloadCacheAndDecodeByContentType()
         {
@@ -150,7 +148,6 @@ namespace Tests
             Assert.Equal(10, _server.Requests);
         }
 
-        // W4
         [Fact]
         public void PreloaderLoadsWhatIsNotCachedWithProgress()
         {
@@ -178,7 +175,6 @@ namespace Tests
             Assert.False(_storage.Exists("notes.bin"));
         }
 
-        // W5
         [Fact]
         public void ProvidersReadResourcesAndBundles()
         {
@@ -212,7 +208,6 @@ namespace Tests
             Assert.Equal(1, _server.Requests);
         }
 
-        // W6
         [Fact]
         public void PlayerPrefsStorageKeepsBase64BlobsUnderPrefixedKeys()
         {
