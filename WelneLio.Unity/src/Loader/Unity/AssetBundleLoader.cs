@@ -37,10 +37,9 @@ namespace WelneLio.Loader.Unity
         {
             var path = await Loader.LoadAsync();
             var loadPath = $"{BasePath}/{path}";
-            var loadTask = AssetBundle.LoadFromFileAsync(loadPath);
-            await loadTask;
-            var asset = loadTask.assetBundle;
-            return asset;
+            var request = AssetBundle.LoadFromFileAsync(loadPath);
+            await request;
+            return request.assetBundle;
         }
     }
 }

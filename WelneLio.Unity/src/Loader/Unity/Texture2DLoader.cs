@@ -32,8 +32,7 @@ namespace WelneLio.Loader.Unity
 
         private async Task<Texture2D> LoadAsyncInternal()
         {
-            var loadingTask = Loader.LoadAsync();
-            var result = await loadingTask;
+            var result = await Loader.LoadAsync();
 
             var texture = new Texture2D(0, 0, TextureFormat.ARGB32, false);
             if (!texture.LoadImage(result))

@@ -27,7 +27,7 @@ namespace WelneLio.Resource.Unity
 
         private async Task<object> LoadAsset(string name, System.Type type)
         {
-            var result = await (Task<object>)_loader.LoadAsync();
+            var result = await _loader.LoadAsync();
             var assetBundle = result as AssetBundle;
             if (assetBundle == null)
                 return result;
@@ -52,7 +52,7 @@ namespace WelneLio.Resource.Unity
 
         private async Task<IEnumerable<object>> LoadAllAssets(System.Type type)
         {
-            var result = await (Task<object>)_loader.LoadAsync();
+            var result = await _loader.LoadAsync();
 
 
             var assetBundle = result as AssetBundle;

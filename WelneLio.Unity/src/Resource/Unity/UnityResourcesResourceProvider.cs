@@ -18,8 +18,8 @@ namespace WelneLio.Resource.Unity
 
         private Task<object> LoadAsyncInternal(string path, System.Type type)
         {
-            var Path = GetFullPath(path);
-            var result = Resources.Load(Path, type);
+            var fullPath = GetFullPath(path);
+            var result = Resources.Load(fullPath, type);
             return (result == null) ? null : Task.FromResult<object>(result);
         }
 
@@ -39,8 +39,8 @@ namespace WelneLio.Resource.Unity
 
         private Task<IEnumerable<object>> LoadAllAsyncInternal(string path, System.Type type)
         {
-            var Path = GetFullPath(path);
-            var result = Resources.LoadAll(Path, type);
+            var fullPath = GetFullPath(path);
+            var result = Resources.LoadAll(fullPath, type);
             return (result.Length == 0) ? null : Task.FromResult(result.Cast<object>());
         }
 
