@@ -19,12 +19,9 @@ namespace TaskNavigation.Behaviours
 
 		protected override IPageFactory<PageViewBase> CreatePageFactory()
 		{
-			var cache = _pageCachePanel;
-			var panel = _pagePanel;
-			var camera = _camera;
 			var provider = _isPreferPrefab ?  new UnityResourcesResourceProvider { RootPath = "Pages/" } : null;
 
-			return new CachedPageFactory<PageViewBase>(cache, panel, camera, provider);
+			return new CachedPageFactory<PageViewBase>(_pageCachePanel, _pagePanel, _camera, provider);
 		}
 	}
 }

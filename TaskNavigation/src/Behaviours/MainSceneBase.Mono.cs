@@ -53,8 +53,7 @@ namespace TaskNavigation.Behaviours
 		public async Task<TPage> NavigateAsync<TPage>(Func<Task> onDestroying)
 			where TPage : PageViewBase
 		{
-			var type = typeof(TPage);
-			_navigating.OnNext(type);
+			_navigating.OnNext(typeof(TPage));
 
 			var pageView = await _pageFactory.CreateAsync<TPage>(onDestroying);
 

@@ -27,13 +27,13 @@ namespace TaskNavigation.Behaviours
 			var root = transform.root.gameObject;
 			UnityEngine.Object.DestroyImmediate(root);
 
-			var sm = await MainSceneBase.NavigateToMainAsync(sceneName);
+			var mainScene = await MainSceneBase.NavigateToMainAsync(sceneName);
 			SceneManager.UnloadScene(sceneName);
 
-			var item = sm.GroupNavigator.FindItem(ViewModelType);
+			var item = mainScene.GroupNavigator.FindItem(ViewModelType);
 			if (item == null) throw new InvalidOperationException("ナビゲーターに登録されていないシーンから実行しようとしました");
 
-			sm.GroupNavigator.Start(item, PageStateId);
+			mainScene.GroupNavigator.Start(item, PageStateId);
 		}
 
 		protected virtual Type ViewModelType => null;

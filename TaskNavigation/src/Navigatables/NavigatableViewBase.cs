@@ -130,21 +130,21 @@ namespace TaskNavigation.Navigatables
 		private void AddReferenceCount()
 		{
 			GC.Collect();
-			string t = this.GetType().ToString();
-			if (_refCount.ContainsKey(t)) _refCount[t] += 1;
-			else _refCount[t] = 1;
+			string typeName = this.GetType().ToString();
+			if (_refCount.ContainsKey(typeName)) _refCount[typeName] += 1;
+			else _refCount[typeName] = 1;
 
-			if (_refCount[t] > 2)
+			if (_refCount[typeName] > 2)
 			{
-				Debug.LogWarning($"{t}が同時に{_refCount[t]}個作られています!");
+				Debug.LogWarning($"{typeName}が同時に{_refCount[typeName]}個作られています!");
 			}
 		}
 
 
 		private void SubstractReferenceCount()
 		{
-			string t = this.GetType().ToString();
-			if (_refCount.ContainsKey(t)) _refCount[t] -= 1;
+			string typeName = this.GetType().ToString();
+			if (_refCount.ContainsKey(typeName)) _refCount[typeName] -= 1;
 		}
 
 		#endregion

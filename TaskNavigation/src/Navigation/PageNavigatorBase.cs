@@ -228,8 +228,7 @@ namespace TaskNavigation.Navigation
 			/* 前回のナビゲートをキャンセル */
 			_lastCts?.Cancel();
 			_lastCts = ct.ToCancellationTokenSourceOneWay();
-			var token = _lastCts.Token;
-			Task<TPage> last = NavigateAsyncInternal<TPage>(_lastNavigation, dataContext, token);
+			Task<TPage> last = NavigateAsyncInternal<TPage>(_lastNavigation, dataContext, _lastCts.Token);
 			_lastNavigation = last;
 			return last;
 		}
@@ -270,8 +269,8 @@ namespace TaskNavigation.Navigation
 			await _navigatedFrom.InvokeAsync(this, new NavigationEventArgs(page, dataContext));
 			await page.InitializedTask;
 			ct.ThrowIfCancellationRequested();
-			CurrentPage = (PageViewBase)page;
-			((NavigatableViewBase)page).NavigationToken = ct;
+			CurrentPage = page;
+			page.NavigationToken = ct;
 			await page.SetDataContextAsync(dataContext);
 			ct.ThrowIfCancellationRequested();
 			await _dataContextChanged.InvokeAsync(this, new NavigationEventArgs(page, dataContext));

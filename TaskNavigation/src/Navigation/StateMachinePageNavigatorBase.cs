@@ -71,10 +71,10 @@ namespace TaskNavigation.Navigation
 
 			await page.ChangeStateAsync(stateId);
 
-			var t = transition.Invoke(page);
+			var pageTransition = transition.Invoke(page);
 			/* ステート変更による遷移を優先する */
-			var tt = GetCommonTransition(dataContext, this);
-			var res = tt != null ? ct.ToCancellationTokenSourceOneWay().First(t.Transit, tt.Transit) : t.Transit(ct);
+			var commonTransition = GetCommonTransition(dataContext, this);
+			var res = commonTransition != null ? ct.ToCancellationTokenSourceOneWay().First(pageTransition.Transit, commonTransition.Transit) : pageTransition.Transit(ct);
 			return await res;
 		}
 

@@ -213,9 +213,7 @@ namespace TaskNavigation.Navigatables.Dialogs
             if (loadingPanel == null) return null;
 
             var prefab = Resources.Load<GameObject>("Controls/DialogLoading");
-            var loading = prefab.Create<Animator>(loadingPanel.gameObject);
-
-            return loading;
+            return prefab.Create<Animator>(loadingPanel.gameObject);
         }
 
         private static void DeleteLoadingObject(System.Threading.CancellationToken ct, Animator loading)

@@ -54,17 +54,17 @@ namespace TaskNavigation.Navigatables.Dialogs
         private Task<DialogBase> CreateAsync(object dataContext, DialogCreationOptions? options = null) =>
             CreateAsyncInternal(dataContext.GetType(), options);
 
-        private async Task<DialogBase> CreateAsyncInternal(Type t, DialogCreationOptions? options = null)
+        private async Task<DialogBase> CreateAsyncInternal(Type dataContextType, DialogCreationOptions? options = null)
         {
             var parent = options?.Parent ?? GetParentObject(options?.IsMainModal);
-            var filteredName = FilterName(t.Name);
+            var filteredName = FilterName(dataContextType.Name);
             var canCloseExternally = options?.CanCloseExternally ?? true;
             var dialogName = options?.DialogName;
             var animationPatternId = options?.AnimationPatternId ?? 0;
 
-            var prefab = await DialogBase.CreateAsync<DialogBase>(parent, filteredName, canCloseExternally, _resourceProvider, dialogName, animationPatternId);
+            var dialog = await DialogBase.CreateAsync<DialogBase>(parent, filteredName, canCloseExternally, _resourceProvider, dialogName, animationPatternId);
             // prefabがなかった時は、汎用エラーダイアログとして生成を試みる
-            return prefab ?? await CommonDialog.CreateAsync(parent, canCloseExternally, _resourceProvider);
+            return dialog ?? await CommonDialog.CreateAsync(parent, canCloseExternally, _resourceProvider);
         }
 
         private GameObject GetParentObject(bool? mainModal)
@@ -333,11 +333,11 @@ namespace TaskNavigation.Navigatables.Dialogs
                     tcs.TrySetResult(res);
             };
 
-            group.ShowDialogAsync(dataContext, null, onClosing, immediateCt, options).ContinueWith(t2 =>
+            group.ShowDialogAsync(dataContext, null, onClosing, immediateCt, options).ContinueWith(showTask =>
             {
-                if (t2.IsFaulted) tcs.TrySetException(t2.Exception); 
-                else if (t2.IsCanceled) tcs.TrySetCanceled();
-                else tcs.TrySetResult(t2.Result);
+                if (showTask.IsFaulted) tcs.TrySetException(showTask.Exception); 
+                else if (showTask.IsCanceled) tcs.TrySetCanceled();
+                else tcs.TrySetResult(showTask.Result);
             }, TaskContinuationOptions.ExecuteSynchronously).FireAndForget();
 
             return tcs.Task;

@@ -144,8 +144,8 @@ namespace TaskNavigation.Navigatables.Dialogs
                     continue;
                 }
 
-                var r = await current.CloseAsync().NoThrow(true);
-                if (r.Exception != null) GeneratedCommon.ApplicationModel.Application.Current.ReportUnhandledException(r.Exception);
+                var closeResult = await current.CloseAsync().NoThrow(true);
+                if (closeResult.Exception != null) GeneratedCommon.ApplicationModel.Application.Current.ReportUnhandledException(closeResult.Exception);
             }
         }
     }
