@@ -8,6 +8,7 @@ using System.Text;
 using System.Threading;
 using BrateVo.DotRike;
 using BrateVo.DotRike.Game;
+using BrateVo.DotRike.Game.Children;
 using Example;
 using GeneratedCommon.Api;
 using GeneratedCommon.Definitions;
@@ -183,9 +184,9 @@ namespace Tests
         public void GoldAndMedalsAreCapped()
         {
             var items = Open().ItemModel;
-            items.AddGold(999999998);
+            items.AddGold(ItemModel.MaximumGoldValue - 1);
             items.AddGold(5);
-            Assert.Equal(999999999, items.Gold.Item);
+            Assert.Equal(ItemModel.MaximumGoldValue, items.Gold.Item);
             Assert.Equal(0, items.Medal.Item); // gold raises no medals
             items.AddMedal(99998);
             items.AddMedal(5);

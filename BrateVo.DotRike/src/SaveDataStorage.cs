@@ -50,7 +50,7 @@ namespace BrateVo.DotRike
 
         private void SaveStorage(string filePath, byte[] data)
         {
-            Exception e = null;
+            Exception lastException = null;
             for (var i = 0; i < 10; i++)
             {
                 try
@@ -60,18 +60,18 @@ namespace BrateVo.DotRike
                         return;
                     }
                 }
-                catch (Exception e2)
+                catch (Exception e)
                 {
-                    e = e2;
+                    lastException = e;
                     //セーブに失敗したらちょっと待つ
                     Thread.Sleep(10);
                 }
             }
 
             //セーブに失敗してたらエラー
-            if (e != null)
+            if (lastException != null)
             {
-                throw new AggregateException(e);
+                throw new AggregateException(lastException);
             }
             throw new IOException("Saving failed. :" + filePath);
         }
@@ -145,7 +145,7 @@ namespace BrateVo.DotRike
 
         private T LoadStorageInternal(string filePath)
         {
-            Exception le = null;
+            Exception lastException = null;
             using (var stream = _storage.OpenRead(filePath))
             {
                 try
@@ -156,13 +156,13 @@ namespace BrateVo.DotRike
                 }
                 catch (Exception e)
                 {
-                    le = e;
+                    lastException = e;
                 }
             }
 
             //壊れたファイルを消す。
             _storage.Delete(filePath);
-            throw new AggregateException(le);
+            throw new AggregateException(lastException);
         }
 
         private void ExportOriginalFile(string originalFilePath, string tmpFilePath)
@@ -206,8 +206,7 @@ namespace BrateVo.DotRike
                 return buffer;
             }
 
-            var encB64 = aesCryptography.Encrypt(buffer);
-            return encB64;
+            return aesCryptography.Encrypt(buffer);
         }
 
         protected T DeserializeStorage(byte[] data)
@@ -226,8 +225,7 @@ namespace BrateVo.DotRike
                 throw new FormatException("Invalid Storage Data. ");
             }
 
-            var result = serializer.DeserializeFromBytes<T>(data);
-            return result;
+            return serializer.DeserializeFromBytes<T>(data);
         }
 
         protected bool ExistsStorage(string filePath)
@@ -252,9 +250,9 @@ namespace BrateVo.DotRike
             return _serializer.DeserializeFromString<T>(json);
         }
 
-        protected T1 DeserializeFromString<T1>(string json)
+        protected TResult DeserializeFromString<TResult>(string json)
         {
-            return _serializer.DeserializeFromString<T1>(json);
+            return _serializer.DeserializeFromString<TResult>(json);
         }
 
 

@@ -132,17 +132,17 @@ namespace BrateVo.DotRike.Game
             return init.GetMasterVersionAsync(ct)
                 .OnSuccessWithTask(res =>
                 {
-                    var repos = new CacheMasterRepository(init, storage, serializer, x => new GetMastersOption(x));
-                    Masters = repos;
+                    var repository = new CacheMasterRepository(init, storage, serializer, x => new GetMastersOption(x));
+                    Masters = repository;
                     MasterVersion = res.MasterVersion;
-                    return repos.LoadAllAsync(res.MasterVersion);
+                    return repository.LoadAllAsync(res.MasterVersion);
                 })
                 .OnSuccess(() => _loadMasters.OnNext(null));
         }
 
-        public Task LoadMastersAsync(IResourceProvider rp, ISerializerFactory serializer, CancellationToken ct)
+        public Task LoadMastersAsync(IResourceProvider provider, ISerializerFactory serializer, CancellationToken ct)
         {
-            return MasterRepository.LoadAsync(rp, serializer, ct)
+            return MasterRepository.LoadAsync(provider, serializer, ct)
                 .OnSuccess(x =>
                 {
                     Masters = x;

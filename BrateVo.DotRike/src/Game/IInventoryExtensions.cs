@@ -16,8 +16,8 @@ namespace BrateVo.DotRike.Game
         public static TAlias GetItemByAliased<TAlias, TValue>(this IInventory<TAlias> inventory, TValue id)
             where TAlias : IIdentifiable, ITypeAlias<TValue>
         {
-            var m = (TAlias)Activator.CreateInstance(typeof(TAlias), id);
-            return inventory.GetItem(m.Id);
+            var alias = (TAlias)Activator.CreateInstance(typeof(TAlias), id);
+            return inventory.GetItem(alias.Id);
         }
     }
 }

@@ -166,8 +166,8 @@ namespace BrateVo.DotRike.Game.Children
             }
             else
             {
-                var items = BaggageItems.Items.Where(x => x.ItemMaster.Type == item.ItemMaster.Type).Select(x => x.Id).ToArray();
-                list.RemoveAll(x => items.Contains<int>(x.Value));
+                var sameTypeItemIds = BaggageItems.Items.Where(x => x.ItemMaster.Type == item.ItemMaster.Type).Select(x => x.Id).ToArray();
+                list.RemoveAll(x => sameTypeItemIds.Contains(x.Value));
                 list.Add((Id)item.Id);
             }
 
@@ -305,9 +305,9 @@ namespace BrateVo.DotRike.Game.Children
 
         internal void AddStorehouseItems(RewardItem[] rewards)
         {
-            int itemMasterLastId = Parent.ItemModel.GetMaxItemId() + 1;
+            int nextItemId = Parent.ItemModel.GetMaxItemId() + 1;
             int goldValue = 0;
-            int ticketLength = 0;
+            int ticketCount = 0;
             int medalValue = 0;
             var itemList = new List<Item>();
 
@@ -321,7 +321,7 @@ namespace BrateVo.DotRike.Game.Children
                         break;
 
                     case ItemCategoryType.EXPEDITION_TICKET:
-                        ticketLength += reward.Value;
+                        ticketCount += reward.Value;
                         break;
 
                     case ItemCategoryType.MEDAL:
@@ -329,7 +329,7 @@ namespace BrateVo.DotRike.Game.Children
                         break;
 
                     default:
-                        itemList.Add(new Item(itemMasterLastId++, reward.ItemMasterId, reward.Value, null));
+                        itemList.Add(new Item(nextItemId++, reward.ItemMasterId, reward.Value, null));
                         break;
                 }
             }
@@ -340,9 +340,9 @@ namespace BrateVo.DotRike.Game.Children
                 AddGold(goldValue);
             }
 
-            if (ticketLength > 0)
+            if (ticketCount > 0)
             {
-                Parent.ExpeditionModel.AddExpeditionTicket(ticketLength);
+                Parent.ExpeditionModel.AddExpeditionTicket(ticketCount);
             }
 
             if (medalValue > 0)

@@ -71,13 +71,13 @@ namespace GeneratedCommon.Dependency
         /// <summary>
         /// リソースプロバイダーの "Masters/{name}" から各マスターを読み込む
         /// </summary>
-        public static async Task<MasterRepository> LoadAsync(IResourceProvider rp, ISerializerFactory serializer, CancellationToken ct)
+        public static async Task<MasterRepository> LoadAsync(IResourceProvider provider, ISerializerFactory serializer, CancellationToken ct)
         {
             var texts = new Dictionary<string, string>();
             foreach (var name in MasterNames)
             {
                 ct.ThrowIfCancellationRequested();
-                texts[name] = await rp.LoadAsync<string>(ResourceFolder + name) ?? throw new FileNotFoundException("Master not found: " + ResourceFolder + name);
+                texts[name] = await provider.LoadAsync<string>(ResourceFolder + name) ?? throw new FileNotFoundException("Master not found: " + ResourceFolder + name);
             }
 
             var repository = new MasterRepository();
