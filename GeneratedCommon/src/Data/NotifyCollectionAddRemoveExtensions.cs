@@ -23,16 +23,14 @@ namespace GeneratedCommon.Data {
 			// subscriber sees a snapshot followed by later changes.
 			_target.ItemChanged += handler;
 			if( invokeImmediately ) {
-				var items = _target.Values;
-				foreach( var item in items ) handler( ChangeType.Add, item );
+				foreach( var item in _target.Values ) handler( ChangeType.Add, item );
 			}
 			return new Subscription( _target, handler );
 		}
 		public Subscription Subscribe( Action<ChangeType, TValue> handler, bool invokeImmediately = false ) {
 			_target.ItemChanged += handler;
 			if( invokeImmediately ) {
-				var items = _target.Values;
-				foreach( var item in items ) handler( ChangeType.Add, item );
+				foreach( var item in _target.Values ) handler( ChangeType.Add, item );
 			}
 			return new Subscription( _target, handler );
 		}

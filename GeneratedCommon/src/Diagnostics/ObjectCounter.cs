@@ -104,8 +104,7 @@ namespace GeneratedCommon.Diagnostics {
 				_counts[ key ] = c;
 			}
 			// Disposing the returned object lowers the count for this stack.
-			var d = System.Reactive.Disposables.Disposable.Create( () => CountDown( key ) );
-			return d;
+			return System.Reactive.Disposables.Disposable.Create( () => CountDown( key ) );
 		}
 
 		private static void CountDown( int key ) {

@@ -23,7 +23,7 @@ namespace WelneLio.Audio
             PlayList = playList;
         }
 
-        protected abstract Task<AudioData> LoadData(ITrack playList);
+        protected abstract Task<AudioData> LoadData(ITrack track);
         protected abstract ChannelAndTask PlayChannel(AudioData data, TimeSpan wait, CancellationToken ct);
 
         public AudioEngine AudioEngine { get; }
@@ -89,18 +89,18 @@ namespace WelneLio.Audio
                 else
                 {
                     nextChannel = ch;
-                    await PlayChannelAsync(currentChannel);
+                    await WaitForChannelEndAsync(currentChannel);
                     currentChannel = nextChannel;
                 }
             }
 
             if (nextChannel.Channel != null)
             {
-                await PlayChannelAsync(nextChannel);
+                await WaitForChannelEndAsync(nextChannel);
             }
             if (currentChannel.Channel != null)
             {
-                await PlayChannelAsync(currentChannel);
+                await WaitForChannelEndAsync(currentChannel);
             }
 
             IsPlaying = false;
@@ -108,10 +108,10 @@ namespace WelneLio.Audio
             CurrentChannel = null;
         }
 
-        private async Task PlayChannelAsync(ChannelAndTask currentChannel)
+        private async Task WaitForChannelEndAsync(ChannelAndTask channel)
         {
-            await currentChannel.AwaitStop;
-            _audioChannels.Remove(currentChannel.Channel);
+            await channel.AwaitStop;
+            _audioChannels.Remove(channel.Channel);
         }
 
         private IEnumerable<Task<AudioData>> LoadData(IPlayList playList) => playList.Tracks.Select(x => LoadData(x));
